@@ -1,0 +1,221 @@
+using Newtonsoft.Json;
+using System;
+using System.Net.Sockets;
+using System.Text;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+
+namespace Zenvitor.CommUtilities.Base.V2.Helpers
+{
+    public class EasyTcp
+    {
+        public delegate void OnDataReceivedEventHandler(EndPoint sender, string data);
+        public event OnDataReceivedEventHandler OnDataReceived;
+        public delegate void OnDataSentEventHandler(EndPoint sender, string data);
+        public event OnDataSentEventHandler OnDataSent;
+
+        private int m_port;
+        public int Port
+        {
+            get { return m_port; }
+        }
+
+        private TcpListener m_listener;
+        private SynchronizationContext m_synchronization_context;
+
+        public bool IsListening
+        {
+            get;
+        }
+
+        /// <summary>
+        /// 开始监听
+        /// </summary>
+        public void StartListen()
+        {
+            StartListen(string.Empty, 0);
+        }
+
+        /// <summary>
+        /// 开始监听
+        /// </summary>
+        /// <param name="hostAdress"></param>
+        /// <param name="hostPort"></param>
+        public void StartListen(string hostAdress, int hostPort)
+        {
+            m_synchronization_context = SynchronizationContext.Current;
+
+            if (hostPort <= 0)
+            {
+                hostPort = Utils.GetRandomUnusedPort();
+            }
+            if (string.IsNullOrEmpty(hostAdress))
+            {
+                hostAdress = IPAddress.Loopback.ToString();
+            }
+            m_port = hostPort;
+            try
+            {
+                m_listener = new TcpListener(IPAddress.Parse(hostAdress), hostPort);
+            }
+            catch (Exception ep)
+            {
+                LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
+            }
+
+            try
+            {
+                m_listener.Start();
+                m_listener.BeginAcceptTcpClient(new AsyncCallback(DoAccept), m_listener);
+            }
+            catch (Exception ep)
+            {
+                LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
+            }
+        }
+
+        /// <summary>
+        /// 停止监听
+        /// </summary>
+        public void StopListen()
+        {
+            try
+            {
+                m_listener.Stop();
+            }
+            catch (Exception ep)
+            {
+                LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
+            }
+        }
+
+        /// <summary>
+        /// 发送数据
+        /// </summary>
+        /// <param name="obj">要发送的对象</param>
+        /// <param name="remotePort">对方监听的端口</param>
+        public void SendData(object obj, int remotePort)
+        {
+            if (obj != null)
+            {
+                SendData(JsonConvert.SerializeObject(obj), IPAddress.Loopback.ToString(),remotePort);
+            }
+        }
+
+        /// <summary>
+        /// 发送数据
+        /// </summary>
+        /// <param name="txt">要发送的字符串</param>
+        /// <param name="remoteAddress">对方监听的IP地址</param>
+        /// <param name="remotePort">对方监听的端口</param>
+        public void SendData(string txt, string remoteAddress, int remotePort)
+        {
+            var m_client = new TcpClient();
+            var m_send_ip = IPAddress.Loopback;
+            try
+            {
+                if (IPAddress.TryParse(remoteAddress, out m_send_ip))
+                {
+                    m_client.Connect(m_send_ip, remotePort);
+                }
+                else
+                {
+                    m_client.Connect(remoteAddress, remotePort);
+                }
+
+                var m_endPoint = m_client.Client.RemoteEndPoint;
+                byte[] m_buff = Encoding.UTF8.GetBytes(txt);
+                m_client.NoDelay = true;
+                m_client.GetStream().Write(m_buff, 0, m_buff.Length);
+                m_client.GetStream().Close();
+                m_client.Close();
+                if (OnDataSent != null)
+                { OnDataSent(m_endPoint, txt); }
+            }
+            catch (Exception ep)
+            {
+                LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
+            }
+        }
+
+        /// <summary>
+        /// 当接受到连接时
+        /// </summary>
+        /// <param name="ar"></param>
+        private void DoAccept(IAsyncResult ar)
+        {
+            try
+            {
+                var m_buff = new StringBuilder();
+                TcpClient m_tcpclient = null;
+                EndPoint m_remote_addr = null, m_local_addr = null;
+                try
+                {
+                    m_tcpclient = ((TcpListener)ar.AsyncState).EndAcceptTcpClient(ar);
+                    m_tcpclient.ReceiveTimeout = 5000;
+                    m_remote_addr = m_tcpclient.Client.RemoteEndPoint;
+                    m_local_addr = m_tcpclient.Client.LocalEndPoint;
+                }
+                catch (ObjectDisposedException ep)
+                {
+                    LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
+                    return;
+                }
+
+                try
+                {
+                    int m_bytesAvailable = 0;
+                    while (m_bytesAvailable == 0)
+                    {
+                        m_bytesAvailable = m_tcpclient.Available;
+                    }
+                    byte[] m_bytes = new byte[m_bytesAvailable - 1 + 1];
+                    m_tcpclient.GetStream().Read(m_bytes, 0, m_bytes.Length);
+                    m_buff.Append(Encoding.UTF8.GetString(m_bytes, 0, m_bytes.Length));
+                    m_tcpclient.Close();
+                }
+                catch (TimeoutException ep)
+                {
+                    LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
+                    m_tcpclient.Close();
+                    return;
+                }
+                catch (Exception ep)
+                {
+                    LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
+                    m_tcpclient.Close();
+                    return;
+                }
+
+
+                m_synchronization_context.Post(state =>
+                {
+                    var m_model = JsonConvert.DeserializeObject<EasyTcpModel>(JsonConvert.SerializeObject(state));
+                    if (OnDataReceived != null)
+                    {
+                        OnDataReceived(m_model.Remote, m_model.Data);
+                    }
+                }, new EasyTcpModel { Remote = m_remote_addr, Data = m_buff.ToString() });
+
+                m_listener.BeginAcceptTcpClient(new AsyncCallback(DoAccept), m_listener);
+            }
+            catch (Exception ep)
+            {
+                LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
+            }
+        }
+    }
+
+    public class EasyTcpModel
+    {
+        /// <summary>
+        /// 请求来源
+        /// </summary>
+        public EndPoint Remote;
+        /// <summary>
+        /// 数据
+        /// </summary>
+        public string Data;
+    }
+}

@@ -1,0 +1,15 @@
+/*
+ * Gives screenshot upload progress its own event-argument type, reusing EasyHttp's
+ * `ProgressChangedEventArgs` unchanged.
+ */
+using EasyHttp;
+
+namespace Zenvitor.CommUtilities.Screenshot
+{
+    public class ScreenshotUploadProgressChangedEventArgs : ProgressChangedEventArgs
+    {
+        public ScreenshotUploadProgressChangedEventArgs() : base()
+        {
+        }
+    }
+}
