@@ -5,7 +5,6 @@
  * the containers. The constructor fills a table of default window sizes keyed by page name and
  * clears the unlimited flag.
  */
-using Zenvitor.CommUtilities.Passport.Rest;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

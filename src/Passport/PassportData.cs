@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using Microsoft.VisualBasic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Zenvitor.CommUtilities.Passport.Rest;
 
 namespace Zenvitor.CommUtilities.Passport
 {

@@ -2,7 +2,7 @@
  * Gives screenshot upload progress its own event-argument type, reusing EasyHttp's
  * `ProgressChangedEventArgs` unchanged.
  */
-using EasyHttp;
+using static Zenvitor.CommUtilities.EasyHttp;
 
 namespace Zenvitor.CommUtilities.Screenshot
 {
