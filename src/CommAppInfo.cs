@@ -249,7 +249,7 @@ namespace Zenvitor.CommUtilities
         public bool IsToUsStore
         {
             set { }
-            get { return IsAdsGgUs(m_apptype) || IsAdsBingUs(m_apptype); }
+            get { return IsAdsGgUs(AppType) || IsAdsBingUs(AppType); }
         }
 
         public static string GetAppTypeFromConfig()
