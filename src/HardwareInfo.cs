@@ -152,8 +152,7 @@ namespace Zenvitor.CommUtilities
 
             if (useOldUid)
             {
-                m_fingerPrint = HardwareInfo.GetUID(false);
-                return m_fingerPrint;
+                return HardwareInfo.GetUID(false);
             }
             if (string.IsNullOrEmpty(m_fingerPrint))
             {
