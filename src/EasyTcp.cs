@@ -38,7 +38,7 @@ namespace Zenvitor.CommUtilities
 
         public bool IsListening
         {
-            get { return _IsListening; }
+            get { return m_is_listening; }
         }
 
         public void StartListen()

@@ -194,7 +194,7 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
                     var m_model = JsonConvert.DeserializeObject<EasyTcpModel>(JsonConvert.SerializeObject(state));
                     if (OnDataReceived != null)
                     {
-                        OnDataReceived(m_model.Remote, m_model.Data);
+                        OnDataReceived(((EasyTcpModel)state).Remote, m_model.Data);
                     }
                 }, new EasyTcpModel { Remote = m_remote_addr, Data = m_buff.ToString() });
 
@@ -212,6 +212,7 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
         /// <summary>
         /// 请求来源
         /// </summary>
+        [JsonIgnore]
         public EndPoint Remote;
         /// <summary>
         /// 数据

@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Threading;
+using Xunit;
+using Zenvitor.CommUtilities.Base.V2.Unlimited;
+using V2Tcp = Zenvitor.CommUtilities.Base.V2.Helpers.EasyTcp;
+
+namespace Zenvitor.CommUtilities.Tests
+{
+    public class TcpTests
+    {
+        // Runs posted callbacks at once and counts them, so the test sees the context being used.
+        private class CountingContext : SynchronizationContext
+        {
+            public int Posts;
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Interlocked.Increment(ref Posts);
+                d(state);
+            }
+        }
+
+        private static T WithContext<T>(CountingContext context, Func<T> start)
+        {
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                return start();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < 5000)
+            {
+                Thread.Sleep(20);
+            }
+        }
+
+        [Fact]
+        public void EasyTcpDeliversMessagesThroughTheContext()
+        {
+            CountingContext context = new CountingContext();
+            List<string> received = new List<string>();
+            EasyTcp server = new EasyTcp();
+            server.OnDataReceived += (sender, data) => { lock (received) received.Add(data); };
+            WithContext(context, () => { server.StartListen(); return 0; });
+            Assert.True(server.IsListening);
+            Assert.True(server.Port > 0);
+
+            EasyTcp client = new EasyTcp();
+            EndPoint sentTo = null;
+            client.OnDataSent += (remote, data) => sentTo = remote;
+            client.SendData("héllo", "127.0.0.1", server.Port);
+            WaitFor(() => received.Count == 1);
+            client.SendData(new Dictionary<string, int> { { "a", 1 } }, server.Port);
+            WaitFor(() => received.Count == 2);
+            server.StopListen();
+
+            Assert.Equal(new[] { "héllo", "{\"a\":1}" }, received.ToArray());
+            Assert.Equal(2, context.Posts);
+            Assert.Equal(server.Port, ((IPEndPoint)sentTo).Port);
+        }
+
+        [Fact]
+        public void V2EasyTcpDeliversMessagesThroughTheContext()
+        {
+            CountingContext context = new CountingContext();
+            List<string> received = new List<string>();
+            V2Tcp server = new V2Tcp();
+            server.OnDataReceived += (sender, data) => { lock (received) received.Add(data); };
+            int port = Utils.GetRandomUnusedPort();
+            WithContext(context, () => { server.StartListen("127.0.0.1", port); return 0; });
+            Assert.Equal(port, server.Port);
+
+            V2Tcp client = new V2Tcp();
+            EndPoint sentTo = null;
+            client.OnDataSent += (remote, data) => sentTo = remote;
+            client.SendData("first", "127.0.0.1", port);
+            WaitFor(() => received.Count == 1);
+            client.SendData(new[] { 1, 2 }, port);
+            WaitFor(() => received.Count == 2);
+            server.StopListen();
+
+            Assert.Equal(new[] { "first", "[1,2]" }, received.ToArray());
+            Assert.Equal(2, context.Posts);
+            Assert.Equal(port, ((IPEndPoint)sentTo).Port);
+        }
+
+        [Fact]
+        public void UnlimitedAuthorizationStaysInForce()
+        {
+            UnlimitedClient.AuthorizeCheck(false, new[] { "app.exe", "/quiet" });
+            Assert.False(UnlimitedClient.LaunchedByUnlimited);
+            Assert.False(UnlimitedClient.Authorized);
+
+            List<string> received = new List<string>();
+            V2Tcp fakeLauncher = new V2Tcp();
+            fakeLauncher.OnDataReceived += (sender, data) => received.Add(data);
+            int port = Utils.GetRandomUnusedPort();
+            WithContext(new CountingContext(), () => { fakeLauncher.StartListen("127.0.0.1", port); return 0; });
+
+            string query = string.Format("lang=German&email=user@zenvitor.example&channel=web&port={0}&parent={1}", port, Process.GetCurrentProcess().Id);
+            UnlimitedClient.AuthorizeCheck(true, new[] { "app.exe", "UmlimitedArgs=" + Utils.EncryptString(query, "") });
+            Assert.True(UnlimitedClient.LaunchedByUnlimited);
+            Assert.False(UnlimitedClient.Authorized);
+            Assert.True(UnlimitedClient.AuthorizedPassportOnly);
+            Assert.Equal(0, UnlimitedClient.UnlimitedAppTcpPort);
+            Assert.Null(UnlimitedClient.AuthorizedUserEmail);
+
+            UnlimitedClient.AppTcpConnectWithUnlimited("web", 120);
+            Thread.Sleep(300);
+            fakeLauncher.StopListen();
+            Assert.Empty(received);
+        }
+
+        [Fact]
+        public void HostsEntriesForTheSupportDomainAreRemoved()
+        {
+            Base.V2.Helpers.Utils.FixHostsEntryForSupportDomain();
+
+            string hosts = Path.Combine(Environment.SystemDirectory, @"drivers\etc\hosts");
+            string dir = Path.GetDirectoryName(hosts);
+            if (!string.IsNullOrEmpty(dir))
+            {
+                Directory.CreateDirectory(dir);
+            }
+            File.WriteAllLines(hosts, new[] { "# 127.0.0.1 www.zenvitor.com", "127.0.0.1 localhost", "10.1.2.3 www.zenvitor.com", "10.1.2.4\tcdn.example WWW.ZENVITOR.COM" });
+            try
+            {
+                Base.V2.Helpers.Utils.FixHostsEntryForSupportDomain();
+                Assert.Equal(new[] { "# 127.0.0.1 www.zenvitor.com", "127.0.0.1 localhost" }, File.ReadAllLines(hosts));
+            }
+            finally
+            {
+                File.Delete(hosts);
+            }
+        }
+    }
+}
