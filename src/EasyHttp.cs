@@ -803,7 +803,7 @@ namespace Zenvitor.CommUtilities
 
             string FileName = System.IO.Path.GetFileName(File);
 
-            string Url_getUploadToken = "https://file.storage.example/api/authorize";
+            string Url_getUploadToken = Config.GetConfig("Server", "StorageAuthorizeUrl", "https://file.storage.example/api/authorize");
             var postData =
                 new System.Collections.Specialized.NameValueCollection
                 {
