@@ -31,8 +31,8 @@ namespace Zenvitor.CommUtilities.Stubs
                 Match head = Regex.Match(part, "\r?\n\r?\n");
                 string headers = part.Substring(0, head.Index);
                 string content = part.Substring(head.Index + head.Length);
-                string name = Regex.Match(headers, "name=\"([^\"]*)\"").Groups[1].Value;
-                Match fileName = Regex.Match(headers, "filename=\"([^\"]*)\"");
+                string name = Regex.Match(headers, "(?<!file)name=\"?([^\";\r\n]*)").Groups[1].Value;
+                Match fileName = Regex.Match(headers, "filename=\"?([^\";\r\n]*)");
                 if (fileName.Success)
                 {
                     m_files[name] = new KeyValuePair<string, byte[]>(fileName.Groups[1].Value, Bytes.GetBytes(content));

@@ -40,13 +40,7 @@ namespace Zenvitor.CommUtilities.Tests
             string path = request.Url.AbsolutePath;
             if (path == "/echo")
             {
-                JObject headers = new JObject();
-                foreach (string key in request.Headers.AllKeys)
-                {
-                    headers[key.ToLower()] = request.Headers[key];
-                }
-                context.Response.AppendHeader("Set-Cookie", "sid=abc123; path=/");
-                LocalHttpServer.Reply(context, new JObject { { "method", request.HttpMethod }, { "headers", headers }, { "body", Encoding.UTF8.GetString(body) } }.ToString());
+                EchoRoute.Reply(context, body);
             }
             else if (path == "/upload")
             {
