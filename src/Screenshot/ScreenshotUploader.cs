@@ -82,7 +82,7 @@ namespace Zenvitor.CommUtilities.Screenshot
             var parameters = m_image_info.toNameValueCollection(UploadPassport);
             m_easy_http = new EasyHttp();
             m_easy_http.UploadFileAsync(
-                UploadURL, 
+                Config.GetConfig("Server", "ImageShareUploadUrl", UploadURL), 
                 parameters, 
                 m_image_info.FileName, 
                 (object ss, EasyHttp.ProgressChangedEventArgs ee) => {
