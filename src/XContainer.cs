@@ -528,7 +528,7 @@ namespace Zenvitor.CommUtilities
             m_icon_size = DpiHelper.GetScaledSize(16, 16);
             m_buttons = null;
 
-            this.m_titlebar_height = 52;
+            this.TitleBarHeight = 52;
             this.m_draw_icon = false;
             this.m_text_color = Color.Gainsboro;
             this.TitleBarDisabledTextColor = this.m_text_color;

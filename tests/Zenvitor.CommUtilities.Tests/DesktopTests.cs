@@ -45,11 +45,14 @@ namespace Zenvitor.CommUtilities.Tests
             using (Form form = new Form() { Size = new Size(400, 300), StartPosition = FormStartPosition.Manual, Location = new Point(10, 10) })
             {
                 MouseContainer bar = new MouseContainer() { ContainerForm = form, Text = "Title text", ControlboxCloseButtonEnabled = true, ControlboxMinimumButtonEnabled = true };
+                Panel body = new Panel() { Dock = DockStyle.Fill };
+                bar.Controls.Add(body);
                 form.Controls.Add(bar);
                 List<XContainer.ButtonType> clicks = new List<XContainer.ButtonType>();
                 bar.OnButtonClicked += (type, e) => clicks.Add(type);
                 form.Show();
                 Assert.Equal(FormBorderStyle.None, form.FormBorderStyle);
+                Assert.Equal(bar.TitleBarHeight, body.Top);
 
                 using (Bitmap painted = Paint(bar))
                 {
