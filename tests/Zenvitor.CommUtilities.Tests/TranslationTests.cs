@@ -26,10 +26,10 @@ namespace Zenvitor.CommUtilities.Tests
         public void ComponentTextsFollowTheCurrentLanguage()
         {
             string dir = WriteLanguageFiles();
-            Lang.Init(dir, false);
+            Lang.Init(dir, false, new[] { "German", "French" });
             Lang.CurrentLanguageName = "English";
-            Assert.Equal(new[] { "English", "German" }, Lang.LangInfos.Select(l => l.LanguageName).ToArray());
-            Assert.Equal("Deutsch", Lang.LangInfos[1].DisplayName);
+            Assert.Equal(new[] { "English", "French", "German" }, Lang.LangInfos.Select(l => l.LanguageName).ToArray());
+            Assert.Equal("Français", Lang.LangInfos[1].DisplayName);
 
             int changed = 0;
             Lang.CurrentLanguageChangedEventHandler handler = (s, e) => changed++;
@@ -39,6 +39,7 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.Equal(1, changed);
 
             Assert.Equal("Hallo", Lang.Get("Hello"));
+            Assert.Equal("Aus der Ressource", Lang.Get("FromResource"));
             Assert.Equal("Datei", Lang.Get("Menu:File"));
             Assert.Equal("Menütitel", Lang.Get("Menu:title"));
             Assert.Equal("Deutsch", Lang.Get("LangName", true));
@@ -47,9 +48,11 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.Equal("en-team", Lang.Get("Author", true, true));
 
             // The choice persists: a later Init starts in German.
-            Lang.Init(dir, false);
+            Lang.Init(dir, false, new[] { "French" });
             Assert.Equal("German", Lang.CurrentLanguageName);
             Assert.Equal("Hallo", Lang.Get("Hello"));
+            Lang.CurrentLanguageName = "French";
+            Assert.Equal("Bonjour", Lang.Get("Hello"));
             Lang.CurrentLanguageName = "English";
         }
 
