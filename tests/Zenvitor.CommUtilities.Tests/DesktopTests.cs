@@ -65,6 +65,12 @@ namespace Zenvitor.CommUtilities.Tests
                 }
 
                 int right = bar.Width;
+                bar.Mouse("move", right - 18, 26);
+                using (Bitmap hovered = Paint(bar))
+                {
+                    Assert.Equal(Color.FromArgb(231, 17, 35).ToArgb(), hovered.GetPixel(right - 3, 3).ToArgb());
+                    Assert.Equal(Color.Black.ToArgb(), hovered.GetPixel(right - 54, 3).ToArgb());
+                }
                 bar.Mouse("down", right - 18, 26);
                 bar.Mouse("up", right - 18, 26);
                 bar.Mouse("down", right - 54, 26);
