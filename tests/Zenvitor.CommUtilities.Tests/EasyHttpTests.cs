@@ -262,7 +262,8 @@ namespace Zenvitor.CommUtilities.Tests
             ManualResetEvent done = new ManualResetEvent(false);
             downloader.DownloadProgressChanged += (s, e) => percentages.Add(e.ProgressPercentage);
             downloader.DownloadDataCompleted += (s, e) => done.Set();
-            downloader.DownloadDataAsync(new Uri(m_server.Url + "files/x.bin"));
+            // Events are posted through the context that is current at the start, here in order.
+            TcpTests.WithContext(new TcpTests.CountingContext(), () => { downloader.DownloadDataAsync(new Uri(m_server.Url + "files/x.bin")); return 0; });
             Assert.True(done.WaitOne(10000));
             Assert.Equal(percentages.Count, percentages.Distinct().Count());
             Assert.Equal(100, percentages.Last());

@@ -13,7 +13,7 @@ namespace Zenvitor.CommUtilities.Tests
     public class TcpTests
     {
         // Runs posted callbacks at once and counts them, so the test sees the context being used.
-        private class CountingContext : SynchronizationContext
+        internal class CountingContext : SynchronizationContext
         {
             public int Posts;
 
@@ -24,7 +24,7 @@ namespace Zenvitor.CommUtilities.Tests
             }
         }
 
-        private static T WithContext<T>(CountingContext context, Func<T> start)
+        internal static T WithContext<T>(CountingContext context, Func<T> start)
         {
             SynchronizationContext previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(context);
