@@ -169,10 +169,15 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.Equal("a=1", (string)JObject.Parse(helper.HttpClientPost(url, new FormUrlEncodedContent(new Dictionary<string, string> { { "a", "1" } })))["body"]);
             Assert.Equal("stream", (string)JObject.Parse(await helper.HttpClientPostAsync(url, new StreamContent(new MemoryStream(Encoding.UTF8.GetBytes("stream")))))["body"]);
 
-            MultipartFormDataContent multipart = new MultipartFormDataContent();
-            multipart.Add(new StringContent("value"), "name");
-            multipart.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("file body")), "file", "f.txt");
-            Assert.Equal("value|f.txt|file body", await helper.HttpClientFilePostAsync(m_server.Url + "upload", multipart));
+            Func<MultipartFormDataContent> multipart = () =>
+            {
+                MultipartFormDataContent content = new MultipartFormDataContent();
+                content.Add(new StringContent("value"), "name");
+                content.Add(new ByteArrayContent(Encoding.UTF8.GetBytes("file body")), "file", "f.txt");
+                return content;
+            };
+            Assert.Equal("value|f.txt|file body", await helper.HttpClientFilePostAsync(m_server.Url + "upload", multipart()));
+            Assert.Equal("value|f.txt|file body", helper.HttpClientPost(m_server.Url + "upload", multipart()));
 
             using (StreamReader reader = new StreamReader(await helper.HttpClientPostReadStreamAsync(url, "{}")))
             {

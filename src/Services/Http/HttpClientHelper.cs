@@ -287,7 +287,6 @@ namespace Zenvitor.CommUtilities.Services.Http
         {
             try
             {
-                content.Headers.ContentType = new MediaTypeHeaderValue("multipart/form-data");
                 if (!string.IsNullOrEmpty(token))
                 {
                     HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
