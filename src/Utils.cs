@@ -163,7 +163,7 @@ namespace Zenvitor.CommUtilities
         {
             using (DESCryptoServiceProvider des = CreateDES(key))
             {
-                byte[] data = Encoding.UTF8.GetBytes(text);
+                byte[] data = Encoding.UTF8.GetBytes(text ?? string.Empty);
                 return Convert.ToBase64String(des.CreateEncryptor().TransformFinalBlock(data, 0, data.Length));
             }
         }

@@ -27,7 +27,7 @@ namespace Zenvitor.CommUtilities.Stubs
             string[] parts = Bytes.GetString(body).Split(new[] { "--" + boundary.Groups[1].Value }, StringSplitOptions.None);
             for (int i = 1; i < parts.Length && !parts[i].StartsWith("--"); i++)
             {
-                string part = Regex.Replace(Regex.Replace(parts[i], "^\r?\n", ""), "\r?\n$", "");
+                string part = Regex.Replace(Regex.Replace(parts[i], "^\r?\n", ""), "\r?\n\\z", "");
                 Match head = Regex.Match(part, "\r?\n\r?\n");
                 string headers = part.Substring(0, head.Index);
                 string content = part.Substring(head.Index + head.Length);

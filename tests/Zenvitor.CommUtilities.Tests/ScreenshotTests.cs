@@ -18,7 +18,7 @@ namespace Zenvitor.CommUtilities.Tests
 
         public ScreenshotTests()
         {
-            File.WriteAllBytes(m_file, Enumerable.Range(0, 5000).Select(i => (byte)i).ToArray());
+            File.WriteAllBytes(m_file, Enumerable.Range(0, 5000).Select(i => (byte)i).Concat(new byte[] { 10 }).ToArray());
             File.WriteAllText(Config.AppConfigFile, "[Server]\nImageShareUploadUrl=" + m_share.UploadUrl + "\n");
         }
 
@@ -72,6 +72,9 @@ namespace Zenvitor.CommUtilities.Tests
         {
             ScreenshotUploadCompletedEventArgs anonymous = Upload(new ScreenshotUploader(new ImageInfo() { FileName = m_file }), new ScreenshotPassportInfo() { UserId = "u1" });
             Assert.Null(m_share.Upload(anonymous.Url).Field("uid"));
+
+            ScreenshotUploadCompletedEventArgs noNickName = Upload(new ScreenshotUploader(new ImageInfo() { FileName = m_file }), new ScreenshotPassportInfo() { UserId = "u2", UserEmail = "u2@zenvitor.example" });
+            Assert.Equal("", Utils.DESDecode(m_share.Upload(noNickName.Url).Field("author"), ""));
 
             ScreenshotUploadCompletedEventArgs missing = Upload(new ScreenshotUploader(new ImageInfo() { FileName = m_file + ".gone" }), null);
             Assert.IsType<FileNotFoundException>(missing.Error);
