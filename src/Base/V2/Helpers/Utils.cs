@@ -24,7 +24,7 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
 
         public static string GetFileVersion(string path)
         {
-            return FileVersionInfo.GetVersionInfo(path).FileVersion;
+            return File.Exists(path) ? FileVersionInfo.GetVersionInfo(path).FileVersion : string.Empty;
         }
 
         public static object GetJsonValueFromKey(object json, string key, object defaultValue)
