@@ -90,6 +90,7 @@ namespace Zenvitor.CommUtilities
             try
             {
                 m_listener.Stop();
+                m_is_listening = false;
             }
             catch (Exception ex)
             {

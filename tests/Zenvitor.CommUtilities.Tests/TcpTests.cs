@@ -66,6 +66,7 @@ namespace Zenvitor.CommUtilities.Tests
             client.SendData(new Dictionary<string, int> { { "a", 1 } }, server.Port);
             WaitFor(() => received.Count == 2);
             server.StopListen();
+            Assert.False(server.IsListening);
 
             Assert.Equal(new[] { "héllo", "{\"a\":1}" }, received.ToArray());
             Assert.Equal(2, context.Posts);
@@ -82,6 +83,7 @@ namespace Zenvitor.CommUtilities.Tests
             int port = Utils.GetRandomUnusedPort();
             WithContext(context, () => { server.StartListen("127.0.0.1", port); return 0; });
             Assert.Equal(port, server.Port);
+            Assert.True(server.IsListening);
 
             V2Tcp client = new V2Tcp();
             EndPoint sentTo = null;
@@ -91,6 +93,7 @@ namespace Zenvitor.CommUtilities.Tests
             client.SendData(new[] { 1, 2 }, port);
             WaitFor(() => received.Count == 2);
             server.StopListen();
+            Assert.False(server.IsListening);
 
             Assert.Equal(new[] { "first", "[1,2]" }, received.ToArray());
             Assert.Equal(2, context.Posts);

@@ -27,6 +27,7 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
         public bool IsListening
         {
             get;
+            private set;
         }
 
         /// <summary>
@@ -68,6 +69,7 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
             {
                 m_listener.Start();
                 m_listener.BeginAcceptTcpClient(new AsyncCallback(DoAccept), m_listener);
+                IsListening = true;
             }
             catch (Exception ep)
             {
@@ -83,6 +85,7 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
             try
             {
                 m_listener.Stop();
+                IsListening = false;
             }
             catch (Exception ep)
             {
