@@ -96,6 +96,7 @@ namespace Zenvitor.CommUtilities.Passport
                 NewLateBinding.LateSet(ss, null, "DocumentText", new object[] { html }, null, null);
             };
             this.Callback = callback;
+            this.ContainerForm = container;
 
             return;
         }

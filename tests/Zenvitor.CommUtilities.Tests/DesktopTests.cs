@@ -105,6 +105,8 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.Equal("x:0", passport.InvokeApp("x", "null"));
             Assert.Equal("x:0", passport.InvokeApp("x", "not json"));
             Assert.Equal("", new PassportBrowser().InvokeApp("x", "{}"));
+            Form owner = new Form();
+            Assert.Same(owner, new PassportBrowser(null, owner).ContainerForm);
             Assert.Equal("", passport.InvokeScript(new { id = 5 }));
 
             ExtensibilityBrowser page = new ExtensibilityBrowser((action, json) => action + "=" + json.ToString(Newtonsoft.Json.Formatting.None), null);
