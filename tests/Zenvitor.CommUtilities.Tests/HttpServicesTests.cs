@@ -40,6 +40,9 @@ namespace Zenvitor.CommUtilities.Tests
                     MultipartForm form = new MultipartForm(context.Request.ContentType, body);
                     LocalHttpServer.Reply(context, string.Format("{0}|{1}|{2}", form.Field("name"), Path.GetFileName(form.FileName("file")), Encoding.UTF8.GetString(form.FileData("file"))));
                     break;
+                case "/bytes":
+                    LocalHttpServer.Reply(context, new byte[] { 1, 2, 3 }, 200, "application/octet-stream");
+                    break;
                 case "/gzip":
                     MemoryStream packed = new MemoryStream();
                     using (GZipStream gzip = new GZipStream(packed, CompressionMode.Compress))
@@ -114,6 +117,7 @@ namespace Zenvitor.CommUtilities.Tests
 
             JObject fields = Echo(await HttpHelper.MutiFormDataPost(url, new List<KeyValue> { new KeyValue("k", "v"), new KeyValue("n", "m") }, false));
             Assert.Equal("k=v&n=m", (string)fields["body"]);
+            Assert.Equal("a%26b=c%3d%2b+%c3%a9", (string)Echo(await HttpHelper.MutiFormDataPost(url, new List<KeyValue> { new KeyValue("a&b", "c=+ \u00e9") }, false))["body"]);
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "file body");
             HttpResult upload = await HttpHelper.MutiFormDataPost(m_server.Url + "upload", new List<KeyValue> { new KeyValue("name", "value"), new KeyValue("file", null, file, "text/plain") }, true);
@@ -162,7 +166,9 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.Equal("Bearer secret", (string)json["headers"]["authorization"]);
             Assert.Equal("{\"x\":1}", (string)json["body"]);
 
-            Assert.Equal("text/plain; charset=utf-8", (string)JObject.Parse(helper.HttpClientPost(url, "plain"))["headers"]["content-type"]);
+            JObject plain = JObject.Parse(helper.HttpClientPost(url, "plain"));
+            Assert.Equal("text/plain; charset=utf-8", (string)plain["headers"]["content-type"]);
+            Assert.Null(plain["headers"]["authorization"]);
             Assert.Equal("application/json", (string)JObject.Parse(helper.HttpClientPost(url, "{}", "", false))["headers"]["content-type"]);
             FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { { "a", "b c" } });
             Assert.Equal("a=b+c", (string)JObject.Parse(await helper.HttpClientPostAsync(url, form))["body"]);
@@ -184,6 +190,7 @@ namespace Zenvitor.CommUtilities.Tests
                 Assert.Equal("POST", (string)JObject.Parse(reader.ReadToEnd())["method"]);
             }
             Assert.Equal("POST", (string)JObject.Parse(Convert.ToString(await helper.HttpClientPostNormalAsync(url, "{}")))["method"]);
+            Assert.Equal(3, Assert.IsAssignableFrom<Stream>(await helper.HttpClientPostNormalAsync(m_server.Url + "bytes", "{}")).Read(new byte[8], 0, 8));
             Assert.Equal("GET", (string)JObject.Parse(await helper.HttpClientGetAsync(url))["method"]);
             Assert.Equal("GET", (string)JObject.Parse(helper.HttpClientGet(url))["method"]);
             using (StreamReader reader = new StreamReader(await helper.HttpClientGetStreamAsync(url)))

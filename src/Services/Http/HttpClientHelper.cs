@@ -53,10 +53,7 @@ namespace Zenvitor.CommUtilities.Services.Http
             {
                 var bodyContent = new StringContent(content);
                 bodyContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                if (!string.IsNullOrEmpty(token))
-                {
-                    HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                }
+                HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token) ? null : new AuthenticationHeaderValue("Bearer", token);
                 var response = await HttpClient.PostAsync(url, bodyContent);
                 return response.Content.ReadAsStringAsync().Result;
             }
@@ -83,10 +80,7 @@ namespace Zenvitor.CommUtilities.Services.Http
             {
                 var bodyContent = new StringContent(content);
                 bodyContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                if (!string.IsNullOrEmpty(token))
-                {
-                    HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                }
+                HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token) ? null : new AuthenticationHeaderValue("Bearer", token);
                 var response = await HttpClient.PostAsync(url, bodyContent);
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
@@ -116,14 +110,12 @@ namespace Zenvitor.CommUtilities.Services.Http
             {
                 var bodyContent = new StringContent(content);
                 bodyContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                if (!string.IsNullOrEmpty(token))
-                {
-                    HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                }
+                HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token) ? null : new AuthenticationHeaderValue("Bearer", token);
                 var response = await HttpClient.PostAsync(url, bodyContent);
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    if (response.Content is StreamContent)
+                    string mediaType = response.Content.Headers.ContentType?.MediaType ?? string.Empty;
+                    if (!mediaType.StartsWith("text/") && !mediaType.Contains("json") && !mediaType.Contains("xml"))
                     {
                         return response.Content.ReadAsStreamAsync().Result;
                     }
@@ -157,10 +149,7 @@ namespace Zenvitor.CommUtilities.Services.Http
         {
             try
             {
-                if (!string.IsNullOrEmpty(token))
-                {
-                    HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                }
+                HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token) ? null : new AuthenticationHeaderValue("Bearer", token);
                 var response = await HttpClient.PostAsync(url, content);
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
@@ -189,10 +178,7 @@ namespace Zenvitor.CommUtilities.Services.Http
         {
             try
             {
-                if (!string.IsNullOrEmpty(token))
-                {
-                    HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                }
+                HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token) ? null : new AuthenticationHeaderValue("Bearer", token);
                 var response = await HttpClient.PostAsync(url, content);
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
@@ -222,10 +208,7 @@ namespace Zenvitor.CommUtilities.Services.Http
         {
             try
             {
-                if (!string.IsNullOrEmpty(token))
-                {
-                    HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                }
+                HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token) ? null : new AuthenticationHeaderValue("Bearer", token);
                 var response = await HttpClient.PostAsync(url, content);
                 if (response.StatusCode == System.Net.HttpStatusCode.OK)
                 {
@@ -254,10 +237,7 @@ namespace Zenvitor.CommUtilities.Services.Http
         {
             try
             {
-                if (!string.IsNullOrEmpty(token))
-                {
-                    HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                }
+                HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token) ? null : new AuthenticationHeaderValue("Bearer", token);
                 var resultTask = HttpClient.PostAsync(url, content);
                 if (resultTask.Result.StatusCode == System.Net.HttpStatusCode.OK)
                 {
@@ -287,10 +267,7 @@ namespace Zenvitor.CommUtilities.Services.Http
         {
             try
             {
-                if (!string.IsNullOrEmpty(token))
-                {
-                    HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                }
+                HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token) ? null : new AuthenticationHeaderValue("Bearer", token);
                 var resultTask = HttpClient.PostAsync(url, content);
                 if (resultTask.Result.StatusCode == System.Net.HttpStatusCode.OK)
                 {
@@ -325,10 +302,7 @@ namespace Zenvitor.CommUtilities.Services.Http
                 {
                     postcontent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                 }
-                if (!string.IsNullOrEmpty(token))
-                {
-                    HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                }
+                HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token) ? null : new AuthenticationHeaderValue("Bearer", token);
 
                 var resultTask = HttpClient.PostAsync(url, postcontent);
                 if (resultTask.Result.StatusCode == System.Net.HttpStatusCode.OK)
@@ -357,10 +331,7 @@ namespace Zenvitor.CommUtilities.Services.Http
         {
             try
             {
-                if (!string.IsNullOrEmpty(token))
-                {
-                    HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                }
+                HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token) ? null : new AuthenticationHeaderValue("Bearer", token);
                 return await HttpClient.GetStreamAsync(url);
             }
             catch (HttpRequestException ex)
@@ -383,10 +354,7 @@ namespace Zenvitor.CommUtilities.Services.Http
         {
             try
             {
-                if (!string.IsNullOrEmpty(token))
-                {
-                    HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                }
+                HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token) ? null : new AuthenticationHeaderValue("Bearer", token);
                 return await HttpClient.GetStringAsync(url);
 
             }
@@ -409,10 +377,7 @@ namespace Zenvitor.CommUtilities.Services.Http
         {
             try
             {
-                if (!string.IsNullOrEmpty(token))
-                {
-                    HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
-                }
+                HttpClient.DefaultRequestHeaders.Authorization = string.IsNullOrEmpty(token) ? null : new AuthenticationHeaderValue("Bearer", token);
                 return HttpClient.GetStringAsync(url).Result;
             }
             catch (HttpRequestException ex)

@@ -201,6 +201,7 @@ namespace Zenvitor.CommUtilities.Services.Http
                 foreach (string str2 in strArray)
                 {
                     UpdateHost(ref url, ref headers, str2, method, postContent, contenType);
+                    result?.Dispose();
                     result = await InnerSendRequest(url, method, postContent, contenType, headers, doCheckFrequentRequest).ConfigureAwait(false);
                     if (!(result.Exception is WebException))
                     {
@@ -355,7 +356,7 @@ namespace Zenvitor.CommUtilities.Services.Http
 
         public static void UpdateHost(ref string url, ref HttpHeaders headers, string host, enumHttpMethod method, string postContent, string contenType)
         {
-            url = url.Replace(new Uri(url).Host, host);
+            url = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape(new Uri(url).Host), System.Text.RegularExpressions.RegexOptions.IgnoreCase).Replace(url, host, 1);
             headers = headers?.FormatHeader(url, method, postContent, contenType);
         }
 
@@ -624,7 +625,7 @@ namespace Zenvitor.CommUtilities.Services.Http.Helper
             }
             foreach (KeyValue value2 in nameValueCollection)
             {
-                builder.Append(value2.Key).Append('=').Append(value2.Value).Append('&');
+                builder.Append(System.Web.HttpUtility.UrlEncode(value2.Key)).Append('=').Append(System.Web.HttpUtility.UrlEncode(value2.Value)).Append('&');
             }
             if (builder.Length > 0)
             {
