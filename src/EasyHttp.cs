@@ -634,6 +634,7 @@ namespace Zenvitor.CommUtilities
                                     EasyHttp.CompletedDelegate CompletedDelegate)
         {
             m_is_uploading = true;
+            m_cancel_upload = false;
             var CompletedEventArgs = new EasyHttp.CompletedEventArgs();
             var ProgressChangedEventArgs = new EasyHttp.ProgressChangedEventArgs();
             var stopwatch = new Stopwatch();
@@ -740,6 +741,7 @@ namespace Zenvitor.CommUtilities
                     {
                         CompletedEventArgs.Cancelled = true;
                         CompletedEventArgs.Error = new Exception("User cancelled");
+                        req.Abort();
                         return;
                     }
 
@@ -810,7 +812,8 @@ namespace Zenvitor.CommUtilities
                     {"type", FileType},
                     {"files", Utils.SerializeObjectToJsonString(new string[] {FileName})}
                 };
-            string json = Post(Url_getUploadToken, postData).Html;
+            EasyHttp.HttpResult authorize = Post(Url_getUploadToken, postData);
+            string json = authorize.Html;
             if (!string.IsNullOrEmpty(json))
             {
                 var JO = Utils.ParseJson(json);
@@ -851,7 +854,12 @@ namespace Zenvitor.CommUtilities
                                  }
 
                              }, CompletedDelegate);
+                    return;
                 }
+            }
+            if (CompletedDelegate != null)
+            {
+                CompletedDelegate(this, new EasyHttp.CompletedEventArgs() { Error = authorize.Exception ?? new Exception(json) });
             }
         }
 
@@ -1213,9 +1221,15 @@ namespace Zenvitor.CommUtilities
                             {
                                 WebResponse =
                                     (System.Net.HttpWebResponse) WebRequest.GetResponse();
+                                if (ProgressChangedEventArgs.ProcessedBytes > 0 && WebResponse.StatusCode != HttpStatusCode.PartialContent)
+                                {
+                                    ResponseStream.SetLength(0);
+                                    ProgressChangedEventArgs.ProcessedBytes = 0;
+                                    last_processed_bytes = 0;
+                                }
                                 long length = WebResponse.ContentLength +
                                               ProgressChangedEventArgs.ProcessedBytes;
-                                if (ProgressChangedEventArgs.ProcessedBytes < length)
+                                if (ProgressChangedEventArgs.ProcessedBytes < length || WebResponse.ContentLength < 0)
                                 {
                                     if (UseSuggestedName && WebResponse != null &&
                                         WebResponse.ResponseUri != null)
@@ -1227,7 +1241,7 @@ namespace Zenvitor.CommUtilities
                                         ProgressChangedEventArgs.ResponseUrl = ResponseUri.ToString();
                                     }
 
-                                    ProgressChangedEventArgs.TotalBytes = checked(WebResponse.ContentLength + ProgressChangedEventArgs.ProcessedBytes);
+                                    ProgressChangedEventArgs.TotalBytes = checked(Math.Max(WebResponse.ContentLength, 0) + ProgressChangedEventArgs.ProcessedBytes);
                                     System.IO.Stream ResponseReaderStream = WebResponse.GetResponseStream();
                                     ResponseReaderStream.ReadTimeout = NETWORK_TIMEOUT;
                                     var buffer = new byte[TRUNK_SIZE + 1];
@@ -1239,6 +1253,7 @@ namespace Zenvitor.CommUtilities
                                             CompletedEventArgs.Cancelled = true;
                                             CompletedEventArgs.Error =
                                                 new Exception("User cancelled");
+                                            WebResponse.Close();
                                             return;
                                         }                                                
 
@@ -1246,6 +1261,8 @@ namespace Zenvitor.CommUtilities
                                             EasyHttp.ProgressChangedEventArgs withBlock =
                                                 ProgressChangedEventArgs;
                                             withBlock.ProcessedBytes = withBlock.ProcessedBytes + read;
+                                            if (WebResponse.ContentLength < 0)
+                                                withBlock.TotalBytes = withBlock.ProcessedBytes;
                                             ResponseStream.Write(buffer, 0, (int) read);
                                             read = ResponseReaderStream.Read(buffer, 0, buffer.Length);
                                             int ProgressPercentage =
@@ -1287,6 +1304,7 @@ namespace Zenvitor.CommUtilities
                                                      "Downloaded file length: {0} <> Server response file length: {1}, try again",
                                                      temp_file.Length, ProgressChangedEventArgs.TotalBytes));
                                         Utils.DeleteFile(TempName);
+                                        CompletedEventArgs.Error = new Exception(string.Format("Downloaded file length: {0} <> Server response file length: {1}", temp_file.Length, ProgressChangedEventArgs.TotalBytes));
                                     }
                                 }
                             }
@@ -1321,6 +1339,7 @@ namespace Zenvitor.CommUtilities
             catch (Exception ex)
             {
                 Exception exception2 = ex;
+                CompletedEventArgs.Error = exception2;
             }
             finally
             {
@@ -1384,19 +1403,25 @@ namespace Zenvitor.CommUtilities
 
             public EasyHttp.DownloadTask GetDownloadTask(string DownloadTaskID)
             {
-                return m_queue[DownloadTaskID];
+                return m_queue.ContainsKey(DownloadTaskID) ? m_queue[DownloadTaskID] : null;
             }
 
             public void RemoveDownloadTask(string DownloadTaskID)
             {
-                if (m_queue.ContainsKey(DownloadTaskID))
+                lock (m_sync_lock)
                 {
-                    if (m_queue[DownloadTaskID].IsDownloading)
+                    lock (m_sync_count)
                     {
-                        StopDownload(DownloadTaskID);
-                    }
+                        if (m_queue.ContainsKey(DownloadTaskID))
+                        {
+                            if (m_queue[DownloadTaskID].IsDownloading)
+                            {
+                                StopDownload(DownloadTaskID);
+                            }
 
-                    m_queue.Remove(DownloadTaskID);
+                            m_queue.Remove(DownloadTaskID);
+                        }
+                    }
                 }
             }
 
@@ -1426,13 +1451,19 @@ namespace Zenvitor.CommUtilities
 
             public void Add(EasyHttp.DownloadTask DownloadTask)
             {
-                if (m_queue.ContainsKey(DownloadTask.ID))
+                lock (m_sync_lock)
                 {
-                    m_queue[DownloadTask.ID] = DownloadTask;
-                }
-                else
-                {
-                    m_queue.Add(DownloadTask.ID, DownloadTask);
+                    lock (m_sync_count)
+                    {
+                        if (m_queue.ContainsKey(DownloadTask.ID))
+                        {
+                            m_queue[DownloadTask.ID] = DownloadTask;
+                        }
+                        else
+                        {
+                            m_queue.Add(DownloadTask.ID, DownloadTask);
+                        }
+                    }
                 }
             }
 

@@ -61,6 +61,7 @@ namespace Zenvitor.CommUtilities
 		protected override WebRequest GetWebRequest(Uri address)
 		{
 			WebRequest webRequest = base.GetWebRequest(address);
+			m_exception = null;
 			webRequest.Headers.Add(Utils.GetHttpAcceptLanguage(true));
 			webRequest.Timeout = Conversions.ToInteger(Operators.MultiplyObject(m_timeout, 1000));
 			if (_WebRequest == null)
@@ -87,8 +88,8 @@ namespace Zenvitor.CommUtilities
 				Exception ex2 = ex;
 				m_exception = ex2;
 				ProjectData.ClearProjectError();
+				throw;
 			}
-			return null;
 		}
 
 		protected override WebResponse GetWebResponse(WebRequest request)
@@ -108,8 +109,8 @@ namespace Zenvitor.CommUtilities
 				Exception ex2 = ex;
 				m_exception = ex2;
 				ProjectData.ClearProjectError();
+				throw;
 			}
-			return null;
 		}
 
 		protected override void OnDownloadFileCompleted(AsyncCompletedEventArgs e)

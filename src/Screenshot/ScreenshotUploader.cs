@@ -10,7 +10,7 @@ namespace Zenvitor.CommUtilities.Screenshot
 
         private OnUploadProgressChangedEventHandler OnUploadProgressChangedEvent;
 
-        private const string UploadURL = "http://upload.imageshare.example/api/upload";
+        private const string UploadURL = "https://upload.imageshare.example/api/upload";
 
         private ImageInfo m_image_info = null;
 

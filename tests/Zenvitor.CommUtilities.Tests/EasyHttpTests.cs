@@ -33,7 +33,8 @@ namespace Zenvitor.CommUtilities.Tests
             Directory.Delete(m_dir, true);
         }
 
-        // echo: the request as JSON; files/<name>: Payload, honouring Range; redirect: to files/suggested.bin.
+        // echo: the request as JSON; files/<name>: Payload, honouring Range unless asked ?whole; chunked: Payload
+        // with no length; redirect: to files/suggested.bin.
         private void Route(HttpListenerContext context, byte[] body)
         {
             HttpListenerRequest request = context.Request;
@@ -46,6 +47,12 @@ namespace Zenvitor.CommUtilities.Tests
             {
                 MultipartForm form = new MultipartForm(request.ContentType, body);
                 LocalHttpServer.Reply(context, string.Format("{0}|{1}|{2}", form.Field("title"), form.FileName("file"), form.FileData("file").Length));
+            }
+            else if (path == "/chunked")
+            {
+                context.Response.SendChunked = true;
+                context.Response.ContentType = "application/octet-stream";
+                context.Response.OutputStream.Write(Payload, 0, Payload.Length);
             }
             else if (path == "/redirect")
             {
@@ -60,7 +67,7 @@ namespace Zenvitor.CommUtilities.Tests
                     m_ranges.Add(request.Headers["Range"]);
                 }
                 Thread.Sleep(150);
-                int from = request.Headers["Range"] == null ? 0 : int.Parse(request.Headers["Range"].Substring(6).TrimEnd('-'));
+                int from = request.Headers["Range"] == null || request.Url.Query == "?whole" ? 0 : int.Parse(request.Headers["Range"].Substring(6).TrimEnd('-'));
                 Interlocked.Decrement(ref m_active);
                 LocalHttpServer.Reply(context, Payload.Skip(from).ToArray(), from > 0 ? 206 : 200, "application/octet-stream");
             }
@@ -143,6 +150,7 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.True(done.WaitOne(10000));
             Assert.True(completed.Cancelled);
             Assert.False(uploader.IsUploading);
+            Assert.Equal("|photo.png|200000", uploader.UploadFile(m_server.Url + "upload", null, file));
         }
 
         [Fact]
@@ -167,6 +175,11 @@ namespace Zenvitor.CommUtilities.Tests
             EasyHttp.CompletedEventArgs failed = new EasyHttp().DownloadFile(m_server.Url + "nothing.bin", Path.Combine(m_dir, "x.bin"));
             Assert.IsType<WebException>(failed.Error);
             Assert.False(File.Exists(Path.Combine(m_dir, "x.bin.temp")));
+            Assert.IsType<UriFormatException>(new EasyHttp().DownloadFile("files/data.bin", Path.Combine(m_dir, "y.bin")).Error);
+
+            EasyHttp.CompletedEventArgs chunked = new EasyHttp().DownloadFile(m_server.Url + "chunked", Path.Combine(m_dir, "chunked.bin"));
+            Assert.Null(chunked.Error);
+            Assert.Equal(Payload, File.ReadAllBytes(chunked.FileName));
         }
 
         [Fact]
@@ -184,6 +197,13 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.Equal("bytes=50000-", m_ranges.Last());
             Assert.Equal(100, progress.Last());
             Assert.Equal(progress.Count, progress.Distinct().Count());
+
+            // A server that ignores the range sends the whole file again: it replaces the partial data.
+            string whole = Path.Combine(m_dir, "whole.bin");
+            File.WriteAllBytes(whole + ".temp", Payload.Take(50000).ToArray());
+            new EasyHttp().DownloadFileSync(new EasyHttp.DownloadTask() { Url = m_server.Url + "files/whole.bin?whole", FileName = whole, CompletedDelegate = (s, e) => completed = e });
+            Assert.Null(completed.Error);
+            Assert.Equal(Payload, File.ReadAllBytes(whole));
 
             EasyHttp downloader = new EasyHttp();
             done.Reset();
@@ -238,6 +258,13 @@ namespace Zenvitor.CommUtilities.Tests
                     Assert.Equal(100, last);
                     string url = (string)JObject.Parse(completed.Response)["url"];
                     Assert.Equal("stored report", new WebClient().DownloadString(url));
+
+                    // An authorization without status 1 completes the upload with an error.
+                    File.WriteAllText(Config.AppConfigFile, "[Server]\nStorageAuthorizeUrl=" + m_server.Url + "echo\n");
+                    done.Reset();
+                    new EasyHttp().UploadFileToStorage("doc", file, null, (s, e) => { completed = e; done.Set(); });
+                    Assert.True(done.WaitOne(10000));
+                    Assert.NotNull(completed.Error);
                 }
                 finally
                 {
@@ -268,6 +295,21 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.Equal(percentages.Count, percentages.Distinct().Count());
             Assert.Equal(100, percentages.Last());
             downloader.CancelAsyncWithoutException();
+
+            // Errors keep their cause, and a later download on the same client does not inherit them.
+            XWebClient failing = new XWebClient();
+            Assert.Equal(WebExceptionStatus.ProtocolError, Assert.Throws<WebException>(() => failing.DownloadString(m_server.Url + "missing")).Status);
+            System.ComponentModel.AsyncCompletedEventArgs result = null;
+            failing.DownloadFileCompleted += (s, e) => { result = e; done.Set(); };
+            failing.DownloadStringCompleted += (s, e) => { result = e; done.Set(); };
+            done.Reset();
+            failing.DownloadFileAsync(new Uri(m_server.Url + "files/y.bin"), Path.Combine(m_dir, "y.bin"));
+            Assert.True(done.WaitOne(10000));
+            Assert.Null(result.Error);
+            done.Reset();
+            failing.DownloadStringAsync(new Uri(m_server.Url + "missing"));
+            Assert.True(done.WaitOne(10000));
+            Assert.Equal(WebExceptionStatus.ProtocolError, ((WebException)result.Error).Status);
         }
     }
 }
