@@ -48,7 +48,7 @@ namespace Zenvitor.CommUtilities
 
         public void StartListen(string hostAdress, int hostPort)
         {
-            m_synchronization_context = SynchronizationContext.Current;
+            m_synchronization_context = SynchronizationContext.Current ?? new SynchronizationContext();
 
             if (hostPort <= 0)
             {
@@ -135,6 +135,7 @@ namespace Zenvitor.CommUtilities
             catch (Exception ex)
             {
                 Logger.Log.e(ex);
+                client.Close();
             }
         }
 
@@ -150,6 +151,7 @@ namespace Zenvitor.CommUtilities
                 try
                 {
                     remote = ((TcpListener)ar.AsyncState).EndAcceptTcpClient(ar);
+                    m_listener.BeginAcceptTcpClient(new AsyncCallback(this.DoAccept), m_listener);
                     remote.ReceiveTimeout = 5000;
                     rem_end = remote.Client.RemoteEndPoint;
                     local_end = remote.Client.LocalEndPoint;
@@ -163,13 +165,9 @@ namespace Zenvitor.CommUtilities
                 //receive remote data
                 try
                 {
-                    int n = 0;
-                    while (n == 0)
-                        n = remote.Available;
-
-                    byte[] buffer = new byte[n];
-                    remote.GetStream().Read(buffer, 0, buffer.Length);
-                    _res_builder.Append(Encoding.UTF8.GetString(buffer, 0, buffer.Length));
+                    System.IO.MemoryStream buffer = new System.IO.MemoryStream();
+                    remote.GetStream().CopyTo(buffer);
+                    _res_builder.Append(Encoding.UTF8.GetString(buffer.ToArray()));
                     remote.Close();
                 }
                 catch (TimeoutException ex1)
@@ -190,8 +188,6 @@ namespace Zenvitor.CommUtilities
                 {
                     if (OnDataReceived != null ) OnDataReceived((EndPoint)NewLateBinding.LateGet(state, null, "Remote", new object[0], null, null, null), Conversions.ToString(NewLateBinding.LateGet(state, null, "Data", new object[0], null, null, null)));
                 }, new { Remote = rem_end, Data = _res_builder.ToString() });
-
-                m_listener.BeginAcceptTcpClient(new AsyncCallback(this.DoAccept), m_listener);
             }
             catch (Exception ex)
             {

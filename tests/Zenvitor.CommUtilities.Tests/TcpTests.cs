@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 using Zenvitor.CommUtilities.Base.V2.Unlimited;
@@ -47,6 +49,26 @@ namespace Zenvitor.CommUtilities.Tests
             }
         }
 
+        // Restarts a server on a thread with no context, then a reset connection and one closed unused do not
+        // stop it from taking a message that arrives in many segments.
+        private static void CheckListenerOutlivesBadClients(Action start, Func<int> port, Action<string, int> send, List<string> received)
+        {
+            received.Clear();
+            WithContext<int>(null, () => { start(); return 0; });
+            using (TcpClient reset = new TcpClient() { LingerState = new LingerOption(true, 0) })
+            {
+                reset.Connect("127.0.0.1", port());
+            }
+            new TcpClient("127.0.0.1", port()).Close();
+            string large = new string('x', 300000);
+            send(large, port());
+            WaitFor(() => { lock (received) return received.Contains(large); });
+            lock (received)
+            {
+                Assert.Equal(new[] { large }, received.Where(text => text.Length > 0).ToArray());
+            }
+        }
+
         [Fact]
         public void EasyTcpDeliversMessagesThroughTheContext()
         {
@@ -71,6 +93,9 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.Equal(new[] { "héllo", "{\"a\":1}" }, received.ToArray());
             Assert.Equal(2, context.Posts);
             Assert.Equal(server.Port, ((IPEndPoint)sentTo).Port);
+
+            CheckListenerOutlivesBadClients(() => server.StartListen(), () => server.Port, (text, port) => client.SendData(text, "127.0.0.1", port), received);
+            server.StopListen();
         }
 
         [Fact]
@@ -98,6 +123,9 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.Equal(new[] { "first", "[1,2]" }, received.ToArray());
             Assert.Equal(2, context.Posts);
             Assert.Equal(port, ((IPEndPoint)sentTo).Port);
+
+            CheckListenerOutlivesBadClients(() => server.StartListen(), () => server.Port, (text, to) => client.SendData(text, "127.0.0.1", to), received);
+            server.StopListen();
         }
 
         [Fact]

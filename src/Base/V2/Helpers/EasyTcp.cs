@@ -45,7 +45,7 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
         /// <param name="hostPort"></param>
         public void StartListen(string hostAdress, int hostPort)
         {
-            m_synchronization_context = SynchronizationContext.Current;
+            m_synchronization_context = SynchronizationContext.Current ?? new SynchronizationContext();
 
             if (hostPort <= 0)
             {
@@ -139,6 +139,7 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
             catch (Exception ep)
             {
                 LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
+                m_client.Close();
             }
         }
 
@@ -156,6 +157,7 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
                 try
                 {
                     m_tcpclient = ((TcpListener)ar.AsyncState).EndAcceptTcpClient(ar);
+                    m_listener.BeginAcceptTcpClient(new AsyncCallback(DoAccept), m_listener);
                     m_tcpclient.ReceiveTimeout = 5000;
                     m_remote_addr = m_tcpclient.Client.RemoteEndPoint;
                     m_local_addr = m_tcpclient.Client.LocalEndPoint;
@@ -168,14 +170,9 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
 
                 try
                 {
-                    int m_bytesAvailable = 0;
-                    while (m_bytesAvailable == 0)
-                    {
-                        m_bytesAvailable = m_tcpclient.Available;
-                    }
-                    byte[] m_bytes = new byte[m_bytesAvailable - 1 + 1];
-                    m_tcpclient.GetStream().Read(m_bytes, 0, m_bytes.Length);
-                    m_buff.Append(Encoding.UTF8.GetString(m_bytes, 0, m_bytes.Length));
+                    var m_bytes = new System.IO.MemoryStream();
+                    m_tcpclient.GetStream().CopyTo(m_bytes);
+                    m_buff.Append(Encoding.UTF8.GetString(m_bytes.ToArray()));
                     m_tcpclient.Close();
                 }
                 catch (TimeoutException ep)
@@ -200,8 +197,6 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
                         OnDataReceived(((EasyTcpModel)state).Remote, m_model.Data);
                     }
                 }, new EasyTcpModel { Remote = m_remote_addr, Data = m_buff.ToString() });
-
-                m_listener.BeginAcceptTcpClient(new AsyncCallback(DoAccept), m_listener);
             }
             catch (Exception ep)
             {
