@@ -301,10 +301,6 @@ namespace Zenvitor.CommUtilities
             {
                 langName = "PortugueseBrazil";
             }
-            if (langName == "Danish")
-            {
-                langName = "Dutch";
-            }
             string[] array = new string[]
             {
                 "ChineseSimplified",
@@ -330,13 +326,13 @@ namespace Zenvitor.CommUtilities
                 "Russian",
                 "Korean"
             };
-            // The comparison ignores case but returns the caller's own spelling. For example,
-            // "german" passes and comes back as "german", not "German".
+            // The comparison ignores case and returns the list's own spelling, so "german" comes
+            // back as "German".
             for (int i = 0; i < array.Length; i++)
             {
                 if (array[i].ToLower() == langName.ToLower())
                 {
-                    return langName;
+                    return array[i];
                 }
             }
             // Any name outside the list, such as "Klingon", falls back to "English".
@@ -654,6 +650,7 @@ namespace Zenvitor.CommUtilities
                     // resource may reference.
                     doc.XmlResolver = null;
                     doc.Load(str);
+                    str.Dispose();
                     // Only item elements directly under the Lang root are read. Other elements are
                     // ignored.
                     XmlNodeList nodeList = doc.SelectNodes("/Lang/item");

@@ -94,7 +94,7 @@ namespace Zenvitor.CommUtilities
 					XmlNode rootNode = xmlDoc.SelectSingleNode("/");
 					if (rootNode.HasChildNodes) {
 						foreach (XmlNode node in rootNode.ChildNodes) {
-							if (node.NodeType != XmlNodeType.XmlDeclaration) {
+							if (node.NodeType == XmlNodeType.Element) {
 								if (node.Attributes["LangName"] != null) {
 									m_rootNodeName = node.Name;
 
@@ -134,13 +134,14 @@ namespace Zenvitor.CommUtilities
 					Stream resStream = Utils.GetResource(resourceName, ApplicationAssembly, ApplicationDefaultNamespace);
 					if (resStream != null) {
 						xmlDoc.Load(resStream);
+						resStream.Dispose();
 					}
 					XmlNode node = null;
 
 					XmlNode rootNode = xmlDoc.SelectSingleNode("/");
 					if (rootNode.HasChildNodes) {
 						foreach (XmlNode node_loopVariable in rootNode.ChildNodes) {
-							if (node_loopVariable.NodeType != XmlNodeType.XmlDeclaration) {
+							if (node_loopVariable.NodeType == XmlNodeType.Element) {
 								if (node_loopVariable.Attributes["LangName"] != null) {
 									node = node_loopVariable;
 									break;
@@ -193,7 +194,7 @@ namespace Zenvitor.CommUtilities
 					if (!string.IsNullOrEmpty(ret) && Operators.CompareString(ret, "KEY_NOT_EXIST", false) == 0) {
 						if (ReturnEnglishIfDoesnExist)
 							ret = this.GetLangVal(EnglishLangInfo, Key, isAttrib);
-						else
+						if (!ReturnEnglishIfDoesnExist || Operators.CompareString(ret, "KEY_NOT_EXIST", false) == 0)
 							return "#" + Key + "#";
 					}
 
@@ -324,9 +325,7 @@ namespace Zenvitor.CommUtilities
 				System.Drawing.Image img = null;
 				string pathFile = Path.Combine(m_langDir, filename);
 				if (System.IO.File.Exists(pathFile)) {
-					using (FileStream fs = File.OpenRead(pathFile)) {
-						img = System.Drawing.Image.FromStream(fs);
-					}
+					img = System.Drawing.Image.FromStream(new MemoryStream(File.ReadAllBytes(pathFile)));
 				}
 				if (!ReferenceEquals(img, null)) {
 					if (img.Width > 0 && img.Height > 0) {

@@ -16,6 +16,8 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.Equal("en", Lang.GetLangCode("Klingon"));
             Assert.Equal("English", Lang.GetLangName("Klingon"));
             Assert.Equal("English", Lang.GetLangName("xx"));
+            Assert.Equal("Danish", Lang.GetLangName("Danish"));
+            Assert.Equal("Danish", LangHelper.GetLangName("Danish"));
         }
 
         [Fact]

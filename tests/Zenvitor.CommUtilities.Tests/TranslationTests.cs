@@ -17,7 +17,7 @@ namespace Zenvitor.CommUtilities.Tests
                 "<item name=\"Hello\">Hello</item><item name=\"OnlyEnglish\">Only in English</item>" +
                 "<Menu title=\"Menu title\"><File>File</File></Menu></Lang>");
             File.WriteAllText(Path.Combine(dir, "German.xml"),
-                "<?xml version=\"1.0\"?><Lang LangName=\"Deutsch\">" +
+                "<?xml version=\"1.0\"?><!-- German texts --><Lang LangName=\"Deutsch\">" +
                 "<item name=\"Hello\">Hallo</item><Menu title=\"Menütitel\"><File>Datei</File></Menu></Lang>");
             return dir;
         }

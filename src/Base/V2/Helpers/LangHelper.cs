@@ -92,13 +92,11 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
         {
             if (langName == "Portuguese")
                 langName = "PortugueseBrazil";
-            if (langName == "Danish")
-                langName = "Dutch";
             List<string> allSupportLanguages = new List<string>() {"ChineseSimplified","ChineseTraditional","Czech","Danish","Dutch","English","Finnish","French","German","Greek","Hungarian","Italian","Japanese","Norwegian","Polish","PortugueseBrazil","Spanish","Swedish","Turkish","Slovenian","Russian" }; 
             foreach (string str in allSupportLanguages)
             {
                 if (str.ToLower() == langName.ToLower())
-                    return langName;
+                    return str;
             }
             return "English";
         }
