@@ -44,20 +44,33 @@ namespace Zenvitor.CommUtilities
         {
             // 获取总共的图标数量
             int iconCount = PrivateExtractIcons(exePath, 0, 0, 0, null, null, 0, 0);
+            if (iconCount <= 0)
+            {
+                return;
+            }
             IntPtr[] Hicons = new IntPtr[iconCount - 1 + 1];
             int[] iconIds = new int[iconCount - 1 + 1];
             // 获取所有的图标句柄
             PrivateExtractIcons(exePath, 0, 256, 256, Hicons, iconIds, iconCount, 0);
             
             // 提取第一个图标的信息(通常表达exe的图标，exe右键属性看到的那个图标)
-            using (System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(Hicons[0]))
+            try
             {
-                using (Bitmap bmp = icon.ToBitmap())
+                using (System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(Hicons[0]))
                 {
-                    bmp.Save(iconPath, ImageFormat.Png);
+                    using (Bitmap bmp = icon.ToBitmap())
+                    {
+                        bmp.Save(iconPath, ImageFormat.Png);
+                    }
                 }
             }
-            DestroyIcon(Hicons[0]);
+            finally
+            {
+                foreach (IntPtr hicon in Hicons)
+                {
+                    DestroyIcon(hicon);
+                }
+            }
         }
     }
 }

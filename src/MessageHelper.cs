@@ -49,6 +49,7 @@ namespace Zenvitor.CommUtilities
 				cds.cbData = len + 1;
 
 				result = SendMessage(hWnd, WM_COPYDATA, 0, ref cds);
+				Marshal.FreeHGlobal(cds.lpData);
 			}
 			return result;
 		}

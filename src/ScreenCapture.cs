@@ -12,11 +12,12 @@ namespace Zenvitor.CommUtilities
         /// <returns></returns>
         public static System.Drawing.Image CaptureScreen()
         {
+            System.Drawing.Bitmap bmp = null;
             try
             {
                 int width = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
                 int height = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
-                System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(width, height);
+                bmp = new System.Drawing.Bitmap(width, height);
                 using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp))
                 {
                     g.CopyFromScreen(0, 0, 0, 0, System.Windows.Forms.Screen.PrimaryScreen.Bounds.Size, System.Drawing.CopyPixelOperation.SourceCopy);
@@ -26,6 +27,7 @@ namespace Zenvitor.CommUtilities
             }
             catch (Exception)
             {
+                bmp?.Dispose();
             }
 
             return CaptureWindow(User32.GetDesktopWindow());

@@ -351,7 +351,7 @@ namespace Zenvitor.CommUtilities
         /// <summary>
         /// 处于Idle状态的时间。
         /// </summary>
-        [DllImport("User32.dll")]
+        [DllImport("User32.dll", SetLastError = true)]
         private extern static bool GetLastInputInfo(ref LASTINPUTINFO plii);
 
         /// <summary>
@@ -393,7 +393,7 @@ namespace Zenvitor.CommUtilities
             // callers have to catch Exception itself.
             if (!GetLastInputInfo(ref lastInPut))
             {
-                throw new Exception(GetLastError().ToString());
+                throw new Exception(Marshal.GetLastWin32Error().ToString());
             }
 
             // Uses the same millisecond tick scale as GetTickCount, so within one rollover period
