@@ -24,7 +24,7 @@ namespace Zenvitor.CommUtilities
             }
             set
             {
-                if (((m_appInfo != null)) && (m_appInfo.Language != value.Language))
+                if (((m_appInfo != null)) && (m_appInfo.Language != value?.Language))
                 {
                     m_appInfo = value;
                     OnAppInfoChangedEventHandler handler = OnAppInfoChanged;

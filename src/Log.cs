@@ -52,10 +52,11 @@ namespace Zenvitor.CommUtilities
 					} else {
 						content = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.fff") + " : " + type + " : " + content + "\r\n";
 					}
-					System.IO.StreamWriter writer = File.AppendText(LogFile);
-					writer.Write(content);
-					writer.Flush();
-					writer.Close();
+					using (System.IO.StreamWriter writer = File.AppendText(LogFile)) {
+						writer.Write(content);
+						writer.Flush();
+						writer.Close();
+					}
 				}
 			} catch (Exception ex) {
 			}

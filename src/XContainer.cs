@@ -162,8 +162,8 @@ namespace Zenvitor.CommUtilities
         /// </summary>
         private Point m_current_mouse_location;
         /// <summary>
-        /// The drag zone spans the width the control had when it was last computed and is
-        /// TitleBarHeight tall; the TitleBarHeight setter and CreateHandle recompute it.
+        /// The drag zone spans the control's width and is TitleBarHeight tall; the TitleBarHeight
+        /// setter, CreateHandle and every resize recompute it.
         /// </summary>
         private Rectangle m_title_bar_rect;
         private Size m_icon_size;
@@ -371,6 +371,7 @@ namespace Zenvitor.CommUtilities
             // Repaints so the button positions, which are measured from Width, follow the new
             // size.
             base.OnSizeChanged(e);
+            this.m_title_bar_rect = new Rectangle(0, 0, this.Width, this.m_titlebar_height);
             this.Invalidate();
         }
 
@@ -611,7 +612,7 @@ namespace Zenvitor.CommUtilities
         }
         private void DrawTitleBarText(Graphics g)
         {
-            Font control_font = ContainerForm.Font;
+            Font control_font = this.Font;
             //计算绘制坐标点
             SizeF font_size = g.MeasureString(this.Text, control_font);
             int start_x = DpiHelper.GetScaledValue(10, DpiHelper.ScaleXY.X);
