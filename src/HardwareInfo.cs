@@ -40,8 +40,8 @@ namespace Zenvitor.CommUtilities
             try
             {
                 text = string.Join(",", wmiProperty);
-                var searcher = new ManagementObjectSearcher(string.Format("SELECT {0} FROM {1}", text, wmiClass));
-                managementObjectCollection = searcher.Get();
+                using (var searcher = new ManagementObjectSearcher(string.Format("SELECT {0} FROM {1}", text, wmiClass)))
+                using (managementObjectCollection = searcher.Get())
                 foreach (ManagementBaseObject managementBaseObject in managementObjectCollection)
                 {
                     string[] array = wmiProperty;
@@ -124,7 +124,7 @@ namespace Zenvitor.CommUtilities
                 "SerialNumber"
             });
 			//主板序列号可能是Base Board Serial Number，需要替换
-			if(ret["SerialNumber"].Contains("filled"))
+			if(ret.ContainsKey("SerialNumber") && ret["SerialNumber"].Contains("filled"))
 			{
 				ret["SerialNumber"] = Guid.NewGuid().ToString();
 				Logger.i("SerialNumber error:" + ret["SerialNumber"]);
@@ -250,6 +250,7 @@ namespace Zenvitor.CommUtilities
 
         public static String FingerPrintTest()
         {
+            string fingerPrint;
             //fix:获取不到时报错
             try
             {
@@ -268,15 +269,15 @@ namespace Zenvitor.CommUtilities
 					    });
 
                 Logger.i("devise info:" + deviceInfo);
-                m_fingerPrint = Utils.MD5(deviceInfo);
+                fingerPrint = Utils.MD5(deviceInfo);
             }
             catch(Exception ex)
             {
-                m_fingerPrint = HardwareInfo.GetUID(true);
+                fingerPrint = HardwareInfo.GetUID(true);
 
             }
 
-            return m_fingerPrint;
+            return fingerPrint;
         }
 
         private static string GetUID(bool full = false)
@@ -345,12 +346,10 @@ namespace Zenvitor.CommUtilities
         {
             try
             {
-                if(Registry.CurrentUser.OpenSubKey(Hardware_KEY) == null)
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Hardware_KEY))
 				{
-					Registry.CurrentUser.CreateSubKey(Hardware_KEY);
+					key.SetValue("hash", guid);
 				}
-				
-				Registry.CurrentUser.OpenSubKey(Hardware_KEY, true).SetValue("hash", guid);
             }
             catch (Exception ex)
             {
@@ -360,9 +359,12 @@ namespace Zenvitor.CommUtilities
 
         private static string GetHardware()
         {
-            if (My.MyProject.Computer.Registry.CurrentUser.OpenSubKey(Hardware_KEY) != null)
+            using (RegistryKey key = My.MyProject.Computer.Registry.CurrentUser.OpenSubKey(Hardware_KEY))
             {
-                return Conversions.ToString(My.MyProject.Computer.Registry.CurrentUser.OpenSubKey(Hardware_KEY).GetValue("hash"));
+                if (key != null)
+                {
+                    return Conversions.ToString(key.GetValue("hash"));
+                }
             }
             return "";
         }
