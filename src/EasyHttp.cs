@@ -1300,11 +1300,12 @@ namespace Zenvitor.CommUtilities
                                     }
                                     else
                                     {
-                                        Logger.w(string.Format(
-                                                     "Downloaded file length: {0} <> Server response file length: {1}, try again",
-                                                     temp_file.Length, ProgressChangedEventArgs.TotalBytes));
+                                        string mismatch = string.Format(
+                                                     "Downloaded file length: {0} <> Server response file length: {1}",
+                                                     temp_file.Length, ProgressChangedEventArgs.TotalBytes);
+                                        Logger.w(mismatch + ", try again");
                                         Utils.DeleteFile(TempName);
-                                        CompletedEventArgs.Error = new Exception(string.Format("Downloaded file length: {0} <> Server response file length: {1}", temp_file.Length, ProgressChangedEventArgs.TotalBytes));
+                                        CompletedEventArgs.Error = new Exception(mismatch);
                                     }
                                 }
                             }
