@@ -18,10 +18,10 @@ namespace Zenvitor.CommUtilities.Services.Http
         private static string requestHash = string.Empty;
         private static readonly object requestHashLock = new object();
         private static bool isProxyEnable;
-        private const int NETWORK_TIMEOUT = 0x7530;
-        private const int STREAM_TIMEOUT = 0xdbba00;
-        public static int TimeOut = 0x7530;
-        private const int TRUNK_SIZE = 0x4000;
+        private const int NETWORK_TIMEOUT = 30000;
+        private const int STREAM_TIMEOUT = 14400000;
+        public static int TimeOut = NETWORK_TIMEOUT;
+        private const int TRUNK_SIZE = 16384;
 
         public static string FrequentRequest
         {
@@ -35,29 +35,29 @@ namespace Zenvitor.CommUtilities.Services.Http
 
         public static long ReadAllAsFile(Stream stream, long length, string filePath)
         {
-            long num = 0L;
+            long total = 0L;
             byte[] buffer = null;
-            if (length > 0x400L)
+            if (length > 1024L)
             {
-                buffer = new byte[0x2800];
+                buffer = new byte[10240];
             }
             else
             {
-                buffer = new byte[0x400];
+                buffer = new byte[1024];
             }
             using (BinaryReader reader = new BinaryReader(stream))
             {
-                using (FileStream stream2 = new FileStream(filePath, FileMode.Create))
+                using (FileStream fileStream = new FileStream(filePath, FileMode.Create))
                 {
-                    int num2 = -1;
-                    while ((num2 = reader.Read(buffer, 0, buffer.Length)) > 0)
+                    int read = -1;
+                    while ((read = reader.Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        stream2.Write(buffer, 0, num2);
-                        num += num2;
+                        fileStream.Write(buffer, 0, read);
+                        total += read;
                     }
                 }
             }
-            return num;
+            return total;
         }
 
         public static async Task<HttpResult> Get(string url, string content, HttpHeaders headers, bool doCheckFrequentRequest = false)
@@ -72,7 +72,7 @@ namespace Zenvitor.CommUtilities.Services.Http
 
         public static async Task<HttpResult> Get(string url)
         {
-            return await Get(url, (HttpHeaders) null, false).ConfigureAwait(false);
+            return await Get(url, null, false).ConfigureAwait(false);
         }
 
         private static HttpWebRequest GetHttpWebRequest(string url, enumHttpMethod method, HttpHeaders headers)
@@ -81,7 +81,7 @@ namespace Zenvitor.CommUtilities.Services.Http
             try
             {
                 request.Timeout = TimeOut;
-                request.ReadWriteTimeout = 0xdbba00;
+                request.ReadWriteTimeout = STREAM_TIMEOUT;
                 request.Method = method.ToString();
                 request.KeepAlive = true;
                 if (!isProxyEnable)
@@ -197,21 +197,20 @@ namespace Zenvitor.CommUtilities.Services.Http
             }
             else if ((HttpConfig.SpareDomains != null) && HttpConfig.SpareDomains.ContainsKey(host))
             {
-                string[] strArray = HttpConfig.SpareDomains[host];
-                foreach (string str2 in strArray)
+                foreach (string spareHost in HttpConfig.SpareDomains[host])
                 {
-                    UpdateHost(ref url, ref headers, str2, method, postContent, contenType);
+                    UpdateHost(ref url, ref headers, spareHost, method, postContent, contenType);
                     result?.Dispose();
                     result = await InnerSendRequest(url, method, postContent, contenType, headers, doCheckFrequentRequest).ConfigureAwait(false);
                     if (!(result.Exception is WebException))
                     {
                         if (HttpConfig.DefultDomain.ContainsKey(host))
                         {
-                            HttpConfig.DefultDomain[host] = str2;
+                            HttpConfig.DefultDomain[host] = spareHost;
                         }
                         else
                         {
-                            HttpConfig.DefultDomain.Add(host, str2);
+                            HttpConfig.DefultDomain.Add(host, spareHost);
                         }
                         break;
                     }
@@ -227,10 +226,10 @@ namespace Zenvitor.CommUtilities.Services.Http
 
         private static string GetRequestHash(string content, string url)
         {
-            TimeSpan span = DateTime.Now - new DateTime(0x7b2, 1, 1, 0, 0, 0, 0);
-            string str = Convert.ToInt64(span.TotalSeconds).ToString() + "," + url;
-            Console.WriteLine("requesthash: " + str);
-            return Zenvitor.CommUtilities.Services.Helper.Utils.MD5(str, 32);
+            TimeSpan span = DateTime.Now - new DateTime(1970, 1, 1, 0, 0, 0, 0);
+            string hashSource = Convert.ToInt64(span.TotalSeconds).ToString() + "," + url;
+            Console.WriteLine("requesthash: " + hashSource);
+            return Zenvitor.CommUtilities.Services.Helper.Utils.MD5(hashSource, 32);
         }
 
         private static async Task<HttpResult> InnerSendRequest(string url, enumHttpMethod method, string postContent, string contenType, HttpHeaders headers, bool doCheckFrequentRequest)
@@ -243,12 +242,12 @@ namespace Zenvitor.CommUtilities.Services.Http
                 {
                     lock (requestHashLock)
                     {
-                        string str = GetRequestHash(postContent, url);
-                        if (requestHash.Equals(str))
+                        string hash = GetRequestHash(postContent, url);
+                        if (requestHash.Equals(hash))
                         {
                             throw new Exception(FrequentRequest);
                         }
-                        requestHash = str;
+                        requestHash = hash;
                     }
                 }
                 try
@@ -264,8 +263,8 @@ namespace Zenvitor.CommUtilities.Services.Http
                     {
                         if (method == enumHttpMethod.GET)
                         {
-                            object obj3 = httpResult.HttpWebRequest.GetType().GetProperty("CurrentMethod", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(httpResult.HttpWebRequest, null);
-                            obj3.GetType().GetField("ContentBodyNotAllowed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(obj3, false);
+                            object currentMethod = httpResult.HttpWebRequest.GetType().GetProperty("CurrentMethod", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(httpResult.HttpWebRequest, null);
+                            currentMethod.GetType().GetField("ContentBodyNotAllowed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(currentMethod, false);
                         }
                         else if (string.IsNullOrEmpty(contenType))
                         {
@@ -317,9 +316,9 @@ namespace Zenvitor.CommUtilities.Services.Http
                         {
                             if (current.ToLower().Equals("date"))
                             {
-                                DateTime time = DateTime.Parse(httpResult.HttpWebResponse.Headers.Get(current));
-                                DateTime time2 = new DateTime(0x7b2, 1, 1, 0, 0, 0, 0);
-                                LastEffectiveResponseDateTime = (long) (time.ToUniversalTime() - time2).TotalSeconds;
+                                DateTime date = DateTime.Parse(httpResult.HttpWebResponse.Headers.Get(current));
+                                DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+                                LastEffectiveResponseDateTime = (long) (date.ToUniversalTime() - epoch).TotalSeconds;
                             }
                         }
                     }
@@ -362,54 +361,52 @@ namespace Zenvitor.CommUtilities.Services.Http
 
         public static void WriteFileToRequest(HttpWebRequest request, List<KeyValue> nvc)
         {
-            string str = "---------------------------" + DateTime.Now.Ticks.ToString("x");
-            byte[] bytes = Encoding.ASCII.GetBytes("\r\n--" + str + "\r\n");
-            request.ContentType = "multipart/form-data; boundary=" + str;
+            string boundary = "---------------------------" + DateTime.Now.Ticks.ToString("x");
+            byte[] boundaryBytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
+            request.ContentType = "multipart/form-data; boundary=" + boundary;
             request.Method = "POST";
             request.Credentials = CredentialCache.DefaultCredentials;
-            using (MemoryStream stream2 = new MemoryStream())
+            using (MemoryStream body = new MemoryStream())
             {
-                string str2 = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
-                string str3 = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
+                string fieldTemplate = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
+                string fileTemplate = "Content-Disposition: form-data; name=\"{0}\"; filename=\"{1}\"\r\nContent-Type: {2}\r\n\r\n";
                 foreach (KeyValue current in nvc)
                 {
                     if (current.FilePath == null)
                     {
-                        stream2.Write(bytes, 0, bytes.Length);
-                        string s = string.Format(str2, current.Key, current.Value);
-                        byte[] buffer2 = Encoding.UTF8.GetBytes(s);
-                        stream2.Write(buffer2, 0, buffer2.Length);
+                        body.Write(boundaryBytes, 0, boundaryBytes.Length);
+                        string field = string.Format(fieldTemplate, current.Key, current.Value);
+                        byte[] fieldBytes = Encoding.UTF8.GetBytes(field);
+                        body.Write(fieldBytes, 0, fieldBytes.Length);
                     }
                     else
                     {
-                        stream2.Write(bytes, 0, bytes.Length);
-                        string str5 = string.Format(str3, current.Key, current.FilePath, current.ContentType);
-                        byte[] buffer3 = Encoding.UTF8.GetBytes(str5);
-                        stream2.Write(buffer3, 0, buffer3.Length);
-                        using (FileStream stream3 = new FileStream(current.FilePath, FileMode.Open, FileAccess.Read))
+                        body.Write(boundaryBytes, 0, boundaryBytes.Length);
+                        string fileHeader = string.Format(fileTemplate, current.Key, current.FilePath, current.ContentType);
+                        byte[] fileHeaderBytes = Encoding.UTF8.GetBytes(fileHeader);
+                        body.Write(fileHeaderBytes, 0, fileHeaderBytes.Length);
+                        using (FileStream fileStream = new FileStream(current.FilePath, FileMode.Open, FileAccess.Read))
                         {
-                            byte[] buffer4 = new byte[0x1000];
+                            byte[] fileBuffer = new byte[4096];
                             int count = 0;
-                            long num2 = 0L;
-                            while ((count = stream3.Read(buffer4, 0, buffer4.Length)) != 0)
+                            while ((count = fileStream.Read(fileBuffer, 0, fileBuffer.Length)) != 0)
                             {
-                                stream2.Write(buffer4, 0, count);
-                                num2 += count;
+                                body.Write(fileBuffer, 0, count);
                             }
                         }
                     }
                 }
-                byte[] buffer = Encoding.ASCII.GetBytes("\r\n--" + str + "--\r\n");
-                stream2.Write(buffer, 0, buffer.Length);
-                request.ContentLength = stream2.Length;
-                using (Stream stream4 = Extensions.GetRequestStreamWithTimeout(request, 0xdbba00))
+                byte[] trailerBytes = Encoding.ASCII.GetBytes("\r\n--" + boundary + "--\r\n");
+                body.Write(trailerBytes, 0, trailerBytes.Length);
+                request.ContentLength = body.Length;
+                using (Stream requestStream = Extensions.GetRequestStreamWithTimeout(request, STREAM_TIMEOUT))
                 {
-                    byte[] buffer5 = new byte[0x1000];
-                    int num3 = 0;
-                    stream2.Seek(0L, SeekOrigin.Begin);
-                    while ((num3 = stream2.Read(buffer5, 0, buffer5.Length)) != 0)
+                    byte[] copyBuffer = new byte[4096];
+                    int read = 0;
+                    body.Seek(0L, SeekOrigin.Begin);
+                    while ((read = body.Read(copyBuffer, 0, copyBuffer.Length)) != 0)
                     {
-                        stream4.Write(buffer5, 0, num3);
+                        requestStream.Write(copyBuffer, 0, read);
                     }
                 }
             }
@@ -426,7 +423,7 @@ namespace Zenvitor.CommUtilities.Services.Http
                     ServicePointManager.SecurityProtocol = (SecurityProtocolType.Tls | SecurityProtocolType.Tls11) | SecurityProtocolType.Tls12;
                     ServicePointManager.DefaultConnectionLimit = 100;
                     result.HttpWebRequest = GetHttpWebRequest(url, enumHttpMethod.POST, headers);
-                    if ((postContent != null) && (postContent.Count<KeyValue>() > 0))
+                    if ((postContent != null) && (postContent.Count > 0))
                     {
                         WriteFileToRequest(result.HttpWebRequest, postContent);
                     }
@@ -466,9 +463,9 @@ namespace Zenvitor.CommUtilities.Services.Http
                         {
                             if (current.ToLower().Equals("date"))
                             {
-                                DateTime time = DateTime.Parse(result.HttpWebResponse.Headers.Get(current));
-                                DateTime time2 = new DateTime(0x7b2, 1, 1, 0, 0, 0, 0);
-                                LastEffectiveResponseDateTime = (long) (time.ToUniversalTime() - time2).TotalSeconds;
+                                DateTime date = DateTime.Parse(result.HttpWebResponse.Headers.Get(current));
+                                DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+                                LastEffectiveResponseDateTime = (long) (date.ToUniversalTime() - epoch).TotalSeconds;
                             }
                         }
                     }
@@ -476,9 +473,9 @@ namespace Zenvitor.CommUtilities.Services.Http
                     {
                     }
                 }
-                catch (Exception exception4)
+                catch (Exception ex)
                 {
-                    result.Exception = exception4;
+                    result.Exception = ex;
                 }
                 if (result.HttpWebResponse != null)
                 {
@@ -623,9 +620,9 @@ namespace Zenvitor.CommUtilities.Services.Http.Helper
             {
                 return string.Empty;
             }
-            foreach (KeyValue value2 in nameValueCollection)
+            foreach (KeyValue keyValue in nameValueCollection)
             {
-                builder.Append(System.Web.HttpUtility.UrlEncode(value2.Key)).Append('=').Append(System.Web.HttpUtility.UrlEncode(value2.Value)).Append('&');
+                builder.Append(System.Web.HttpUtility.UrlEncode(keyValue.Key)).Append('=').Append(System.Web.HttpUtility.UrlEncode(keyValue.Value)).Append('&');
             }
             if (builder.Length > 0)
             {
