@@ -17,7 +17,6 @@ using System.Windows;
 using System.Reflection;
 using System.Windows.Controls.Primitives;
 using System.Threading;
-using Microsoft.VisualBasic.CompilerServices;
 using System.Xml;
 namespace Zenvitor.CommUtilities
 {
@@ -38,33 +37,33 @@ namespace Zenvitor.CommUtilities
         {
             add
             {
-                CurrentLanguageChangedEventHandler currentLanguageChangedEvent = CurrentLanguageChangedEvent;
-                CurrentLanguageChangedEventHandler CurrentLanguageChangedEventHandler2;
+                CurrentLanguageChangedEventHandler handler = CurrentLanguageChangedEvent;
+                CurrentLanguageChangedEventHandler snapshot;
                 // Lock-free subscribe: build a new combined delegate from a snapshot and swap it
                 // in only if the field still equals that snapshot. If another thread changed the
                 // field in between, CompareExchange returns the newer value and the loop retries
                 // with it.
                 do
                 {
-                    CurrentLanguageChangedEventHandler2 = currentLanguageChangedEvent;
-                    CurrentLanguageChangedEventHandler value2 = (CurrentLanguageChangedEventHandler)Delegate.Combine(CurrentLanguageChangedEventHandler2, value);
-                    currentLanguageChangedEvent = Interlocked.CompareExchange(ref CurrentLanguageChangedEvent, value2, CurrentLanguageChangedEventHandler2);
+                    snapshot = handler;
+                    CurrentLanguageChangedEventHandler combined = (CurrentLanguageChangedEventHandler)Delegate.Combine(snapshot, value);
+                    handler = Interlocked.CompareExchange(ref CurrentLanguageChangedEvent, combined, snapshot);
                 }
-                while (currentLanguageChangedEvent != (Object)CurrentLanguageChangedEventHandler2);
+                while (handler != (Object)snapshot);
             }
             remove
             {
-                CurrentLanguageChangedEventHandler currentLanguageChangedEvent = CurrentLanguageChangedEvent;
-                CurrentLanguageChangedEventHandler CurrentLanguageChangedEventHandler2;
+                CurrentLanguageChangedEventHandler handler = CurrentLanguageChangedEvent;
+                CurrentLanguageChangedEventHandler snapshot;
                 do
                 {
-                    CurrentLanguageChangedEventHandler2 = currentLanguageChangedEvent;
+                    snapshot = handler;
                     // Delegate.Remove returns null once the last handler is gone, which resets the
                     // field to the no-subscriber state.
-                    CurrentLanguageChangedEventHandler value2 = (CurrentLanguageChangedEventHandler)Delegate.Remove(CurrentLanguageChangedEventHandler2, value);
-                    currentLanguageChangedEvent = Interlocked.CompareExchange(ref CurrentLanguageChangedEvent, value2, CurrentLanguageChangedEventHandler2);
+                    CurrentLanguageChangedEventHandler remaining = (CurrentLanguageChangedEventHandler)Delegate.Remove(snapshot, value);
+                    handler = Interlocked.CompareExchange(ref CurrentLanguageChangedEvent, remaining, snapshot);
                 }
-                while (currentLanguageChangedEvent != (Object)CurrentLanguageChangedEventHandler2);
+                while (handler != (Object)snapshot);
             }
         }
         public static bool IsCurrentLanguageChinese(string Lang, bool SimplifiedOnly = false)
@@ -705,13 +704,10 @@ namespace Zenvitor.CommUtilities
                     return result;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                // A null table from GetCommLangTable also lands here through ContainsKey. The VB
-                // Err state is set and cleared at once, and the exception is not rethrown.
-                ProjectData.SetProjectError(ex);
-                Exception ex2 = ex;
-                ProjectData.ClearProjectError();
+                // A null table from GetCommLangTable also lands here through ContainsKey, and the
+                // exception is not rethrown.
             }
             // Callers always get a non-null string; an unresolved key "Baud" shows as "#Baud#".
             return "#" + Key + "#";

@@ -1,8 +1,6 @@
-using Microsoft.VisualBasic.CompilerServices;
 using System;
 using System.ComponentModel;
 using System.Net;
-using System.Runtime.CompilerServices;
 
 namespace Zenvitor.CommUtilities
 {
@@ -16,9 +14,9 @@ namespace Zenvitor.CommUtilities
 
 		private WebResponse _WebResponse;
 
-		private Exception _m_exception;
+		private Exception m_exception;
 
-		private object m_timeout;
+		private int m_timeout;
 
 		private int download_percent;
 
@@ -28,22 +26,9 @@ namespace Zenvitor.CommUtilities
 
 		public WebResponse WebResponse => _WebResponse;
 
-		private Exception m_exception
-		{
-			get
-			{
-				return _m_exception;
-			}
-			set
-			{
-				_m_exception = value;
-			}
-		}
-
 		public XWebClient()
 		{
 			m_exception = null;
-			m_timeout = 30;
 			download_percent = -1;
 			upload_percent = -1;
 			m_timeout = 30;
@@ -52,7 +37,6 @@ namespace Zenvitor.CommUtilities
 		public XWebClient(int TimeOut)
 		{
 			m_exception = null;
-			m_timeout = 30;
 			download_percent = -1;
 			upload_percent = -1;
 			m_timeout = TimeOut;
@@ -63,7 +47,7 @@ namespace Zenvitor.CommUtilities
 			WebRequest webRequest = base.GetWebRequest(address);
 			m_exception = null;
 			webRequest.Headers.Add(Utils.GetHttpAcceptLanguage(true));
-			webRequest.Timeout = Conversions.ToInteger(Operators.MultiplyObject(m_timeout, 1000));
+			webRequest.Timeout = m_timeout * 1000;
 			if (_WebRequest == null)
 			{
 				_WebRequest = webRequest;
@@ -84,10 +68,7 @@ namespace Zenvitor.CommUtilities
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception ex2 = ex;
-				m_exception = ex2;
-				ProjectData.ClearProjectError();
+				m_exception = ex;
 				throw;
 			}
 		}
@@ -105,10 +86,7 @@ namespace Zenvitor.CommUtilities
 			}
 			catch (Exception ex)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception ex2 = ex;
-				m_exception = ex2;
-				ProjectData.ClearProjectError();
+				m_exception = ex;
 				throw;
 			}
 		}
@@ -117,8 +95,7 @@ namespace Zenvitor.CommUtilities
 		{
 			if (m_exception != null)
 			{
-				AsyncCompletedEventArgs e2 = new AsyncCompletedEventArgs(m_exception, e.Cancelled, RuntimeHelpers.GetObjectValue(e.UserState));
-				base.OnDownloadFileCompleted(e2);
+				base.OnDownloadFileCompleted(new AsyncCompletedEventArgs(m_exception, e.Cancelled, e.UserState));
 			}
 			else
 			{
@@ -150,11 +127,8 @@ namespace Zenvitor.CommUtilities
 			{
 				CancelAsync();
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
-				ProjectData.SetProjectError(ex);
-				Exception ex2 = ex;
-				ProjectData.ClearProjectError();
 			}
 		}
 	}

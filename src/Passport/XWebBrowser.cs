@@ -137,12 +137,9 @@ namespace Zenvitor.CommUtilities.Passport
                             }));
                 }
             }
-            catch (Exception exx)
+            catch (Exception ex)
             {
-                ProjectData.SetProjectError(exx);
-                Exception ex = exx;
                 Logger.e(ex);
-                ProjectData.ClearProjectError();
             }
             return string.Empty;
         }
@@ -163,7 +160,7 @@ namespace Zenvitor.CommUtilities.Passport
 
                     try
                     {
-                        if (string.IsNullOrEmpty(obj) || Operators.CompareString(obj, "null", false) == 0)
+                        if (string.IsNullOrEmpty(obj) || obj == "null")
                         {
                             jobject = new JObject();
                         }
@@ -172,12 +169,9 @@ namespace Zenvitor.CommUtilities.Passport
                             jobject = JObject.Parse(obj);
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        ProjectData.SetProjectError(ex);
-                        Exception e = ex;
                         jobject = new JObject();
-                        ProjectData.ClearProjectError();
                     }
 
                     return Conversions.ToString(this.Callback.Invoke(action, jobject));
@@ -185,10 +179,7 @@ namespace Zenvitor.CommUtilities.Passport
             }
             catch (Exception ex)
             {
-                ProjectData.SetProjectError(ex);
-                Exception e = ex;
-                Logger.e(e);
-                ProjectData.ClearProjectError();
+                Logger.e(ex);
             }
 
             return string.Empty;
