@@ -77,19 +77,19 @@ namespace Zenvitor.CommUtilities
 
             public void Add(string key, string value)
             {
-                if (Operators.CompareString(key.ToLower().Trim(), "referer", false) == 0)
+                if (key.ToLower().Trim() == "referer")
                 {
                     Referer = value;
                     return;
                 }
 
-                if (Operators.CompareString(key.ToLower().Trim(), "user-agent", false) == 0)
+                if (key.ToLower().Trim() == "user-agent")
                 {
                     UserAgent = value;
                     return;
                 }
 
-                if (Operators.CompareString(key.ToLower().Trim(), "accept", false) == 0)
+                if (key.ToLower().Trim() == "accept")
                 {
                     Accept = value;
                     return;
@@ -220,7 +220,7 @@ namespace Zenvitor.CommUtilities
 
         public static EasyHttp.HttpResult Get(string Url)
         {
-            return Get(Url, (EasyHttp.HttpHeaders) null);
+            return Get(Url, null);
         }
 
         public static EasyHttp.HttpResult Get(string Url, EasyHttp.HttpHeaders Headers)
@@ -235,12 +235,12 @@ namespace Zenvitor.CommUtilities
 
         public static EasyHttp.HttpResult Post(string Url, string PostData)
         {
-            return Post(Url, PostData, (EasyHttp.HttpHeaders) null);
+            return Post(Url, PostData, null);
         }
 
         public static EasyHttp.HttpResult Post(string Url, System.Collections.Specialized.NameValueCollection PostData)
         {
-            return Post(Url, PostData, (EasyHttp.HttpHeaders) null);
+            return Post(Url, PostData, null);
         }
 
         public static EasyHttp.HttpResult Post(string Url, System.Collections.Specialized.NameValueCollection PostData,
@@ -426,9 +426,8 @@ namespace Zenvitor.CommUtilities
                     result.Headers.Cookie =
                         EasyHttp.HttpHeaders.CookieCollectionToString(result.Headers.CookieCollection);
                 }
-                catch (System.Net.WebException ex)
+                catch (System.Net.WebException exception)
                 {
-                    System.Net.WebException exception = ex;
                     result.Exception = exception;
                     System.Net.HttpWebResponse response = (System.Net.HttpWebResponse) exception.Response;
                     if (response != null)
@@ -439,9 +438,8 @@ namespace Zenvitor.CommUtilities
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception exception)
             {
-                Exception exception = ex;
                 result.Exception = exception;
                 Logger.e(string.Format("Exception: {0} -> {1}", Url, exception.ToString()));
             }
@@ -659,7 +657,6 @@ namespace Zenvitor.CommUtilities
                         last_milliseconds = stopwatch.ElapsedMilliseconds;
                         last_processed_bytes = e.ProcessedBytes;
                     }
-                    e = null;
                 }
                 catch (Exception ex)
                 {
@@ -746,20 +743,17 @@ namespace Zenvitor.CommUtilities
                     }
 
                     request_stream.Write(buffer, 0, bytes);
+                    ProgressChangedEventArgs.ProcessedBytes += bytes;
+                    int processed_percentage = (int)Math.Round(((double)ProgressChangedEventArgs.ProcessedBytes / (double)ProgressChangedEventArgs.TotalBytes * 100));
+                    ProgressChangedEventArgs.ProgressPercentage = processed_percentage;
+                    if (ProgressChangedDelegate != null)
                     {
-                        EasyHttp.ProgressChangedEventArgs withBlock = ProgressChangedEventArgs;
-                        withBlock.ProcessedBytes = withBlock.ProcessedBytes + bytes;
-                        int processed_percentage = (int)Math.Round(((double)ProgressChangedEventArgs.ProcessedBytes / (double)ProgressChangedEventArgs.TotalBytes * 100));
-                        ProgressChangedEventArgs.ProgressPercentage = processed_percentage;
-                        if (ProgressChangedDelegate != null)
+                        if (last_processed_percentage != processed_percentage)
                         {
-                            if (last_processed_percentage != processed_percentage)
-                            {
-                                last_processed_percentage = processed_percentage;
-                            }
-
-                            ProgressChangedDelegate(this, ProgressChangedEventArgs);
+                            last_processed_percentage = processed_percentage;
                         }
+
+                        ProgressChangedDelegate(this, ProgressChangedEventArgs);
                     }
                 }
 
@@ -1124,7 +1118,6 @@ namespace Zenvitor.CommUtilities
                             current_segment_processed_bytes = (e.ProcessedBytes - last_processed_bytes);
                         }
 
-                        e = null;
                     }
                     catch (Exception ex)
                     {
@@ -1257,27 +1250,23 @@ namespace Zenvitor.CommUtilities
                                             return;
                                         }                                                
 
+                                        ProgressChangedEventArgs.ProcessedBytes += read;
+                                        if (WebResponse.ContentLength < 0)
+                                            ProgressChangedEventArgs.TotalBytes = ProgressChangedEventArgs.ProcessedBytes;
+                                        ResponseStream.Write(buffer, 0, (int) read);
+                                        read = ResponseReaderStream.Read(buffer, 0, buffer.Length);
+                                        int ProgressPercentage =
+                                            (int)
+                                            Math.Round(((double) ProgressChangedEventArgs.ProcessedBytes /
+                                                        (double) ProgressChangedEventArgs.TotalBytes) *
+                                                       100);
+                                        if (ProgressChangedEventArgs.ProgressPercentage != ProgressPercentage)
                                         {
-                                            EasyHttp.ProgressChangedEventArgs withBlock =
-                                                ProgressChangedEventArgs;
-                                            withBlock.ProcessedBytes = withBlock.ProcessedBytes + read;
-                                            if (WebResponse.ContentLength < 0)
-                                                withBlock.TotalBytes = withBlock.ProcessedBytes;
-                                            ResponseStream.Write(buffer, 0, (int) read);
-                                            read = ResponseReaderStream.Read(buffer, 0, buffer.Length);
-                                            int ProgressPercentage =
-                                                (int)
-                                                Math.Round(((double) ProgressChangedEventArgs.ProcessedBytes /
-                                                            (double) ProgressChangedEventArgs.TotalBytes) *
-                                                           100);
-                                            if (ProgressChangedEventArgs.ProgressPercentage != ProgressPercentage)
-                                            {
-                                                ProgressChangedEventArgs.ProgressPercentage = ProgressPercentage;
+                                            ProgressChangedEventArgs.ProgressPercentage = ProgressPercentage;
 
-                                                if (ProgressChangedDelegate != null)
-                                                {
-                                                    ProgressChangedDelegate(null, ProgressChangedEventArgs);
-                                                }
+                                            if (ProgressChangedDelegate != null)
+                                            {
+                                                ProgressChangedDelegate(null, ProgressChangedEventArgs);
                                             }
                                         }
                                     }
@@ -1309,9 +1298,8 @@ namespace Zenvitor.CommUtilities
                                     }
                                 }
                             }
-                            catch (Exception ex)
+                            catch (Exception exception)
                             {
-                                Exception exception = ex;
                                 CloseStream(ResponseStream);
                                 Logger.e(exception);                                        
                                 var exceptionType = (exception.GetType());                                        
@@ -1324,9 +1312,8 @@ namespace Zenvitor.CommUtilities
                                 if (AutoRetryCount >= MaxAutoRetryCount) break;
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception exception)
                         {
-                            Exception exception = ex;
                             CompletedEventArgs.Error = exception;
                             Logger.e(exception);
                         }
@@ -1339,8 +1326,7 @@ namespace Zenvitor.CommUtilities
             }
             catch (Exception ex)
             {
-                Exception exception2 = ex;
-                CompletedEventArgs.Error = exception2;
+                CompletedEventArgs.Error = ex;
             }
             finally
             {
@@ -1512,25 +1498,22 @@ namespace Zenvitor.CommUtilities
                 {
                     if (DownloadingCount < MaxSimultaneousCount)
                     {
-                        Dictionary<string, EasyHttp.DownloadTask>.KeyCollection keys = m_queue.Keys;
+                        foreach (string DownloadTaskID in m_queue.Keys)
                         {
-                            foreach (string DownloadTaskID in keys)
+                            EasyHttp.DownloadTask DownloadTask = this.m_queue[DownloadTaskID];
+                            if (DownloadTask.IsDownloading == false && DownloadTask.IsPausedByManual == false &&
+                                DownloadTask.IsPausedByError == false && DownloadTask.IsCompleted == false)
                             {
-                                EasyHttp.DownloadTask DownloadTask = this.m_queue[DownloadTaskID];
-                                if (DownloadTask.IsDownloading == false && DownloadTask.IsPausedByManual == false &&
-                                    DownloadTask.IsPausedByError == false && DownloadTask.IsCompleted == false)
-                                {
-                                    DownloadTask.IsDownloading = true;
-                                    if (DownloadTask.EasyHttpInstance == null)
-                                        DownloadTask.EasyHttpInstance = new EasyHttp();
+                                DownloadTask.IsDownloading = true;
+                                if (DownloadTask.EasyHttpInstance == null)
+                                    DownloadTask.EasyHttpInstance = new EasyHttp();
 
-                                    DownloadTask.EasyHttpInstance.DownloadFileAsync(DownloadTask.Url, DownloadTask.ProgressChangedDelegate,
-                                        (EasyHttp.CompletedDelegate)((object sender, CompletedEventArgs e) =>
-                                        {
-                                            DownloadTaskCompletedDelegate(DownloadTask, e);
-                                        }), DownloadTask.BrokenPointContinuinglyTransferring, DownloadTask.FileName, DownloadTask.UseSuggestedName, DownloadTask.HttpHeaders);
-                                    break;
-                                }
+                                DownloadTask.EasyHttpInstance.DownloadFileAsync(DownloadTask.Url, DownloadTask.ProgressChangedDelegate,
+                                    (object sender, CompletedEventArgs e) =>
+                                    {
+                                        DownloadTaskCompletedDelegate(DownloadTask, e);
+                                    }, DownloadTask.BrokenPointContinuinglyTransferring, DownloadTask.FileName, DownloadTask.UseSuggestedName, DownloadTask.HttpHeaders);
+                                break;
                             }
                         }
                     }

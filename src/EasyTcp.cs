@@ -170,9 +170,9 @@ namespace Zenvitor.CommUtilities
                     _res_builder.Append(Encoding.UTF8.GetString(buffer.ToArray()));
                     remote.Close();
                 }
-                catch (TimeoutException ex1)
+                catch (TimeoutException ex)
                 {
-                    Logger.Log.e(ex1);
+                    Logger.Log.e(ex);
                     remote.Close();
                     return;
                 }

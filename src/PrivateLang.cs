@@ -48,7 +48,7 @@ namespace Zenvitor.CommUtilities
 				if (!ReferenceEquals(m_englishLangInfo, null)) {
 				} else {
 					foreach (LangInfo langInfo in m_langInfos) {
-						if (Operators.CompareString(langInfo.LanguageName.ToLower(), "english", false) == 0) {
+						if (langInfo.LanguageName.ToLower() == "english") {
 							m_englishLangInfo = langInfo;
 							break;
 						}
@@ -191,10 +191,10 @@ namespace Zenvitor.CommUtilities
 						if (ReturnEnglishIfDoesnExist)
 							ret = this.GetLangVal(EnglishLangInfo, Key, isAttrib);
 					}
-					if (!string.IsNullOrEmpty(ret) && Operators.CompareString(ret, "KEY_NOT_EXIST", false) == 0) {
+					if (!string.IsNullOrEmpty(ret) && ret == "KEY_NOT_EXIST") {
 						if (ReturnEnglishIfDoesnExist)
 							ret = this.GetLangVal(EnglishLangInfo, Key, isAttrib);
-						if (!ReturnEnglishIfDoesnExist || Operators.CompareString(ret, "KEY_NOT_EXIST", false) == 0)
+						if (!ReturnEnglishIfDoesnExist || ret == "KEY_NOT_EXIST")
 							return "#" + Key + "#";
 					}
 
