@@ -4,7 +4,6 @@ using System.Linq;
 
 namespace Zenvitor.CommUtilities
 {
-    //Original file: CommAppInfo.cs
     //This class present app info for statics， you can extended new field from this class
     [Obsolete("仅Unlimited使用")]
     public class CommAppInfo

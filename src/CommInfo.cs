@@ -4,8 +4,6 @@ using System.Windows.Forms;
 
 namespace Zenvitor.CommUtilities
 {
-    //Original file: CommInfo.cs
-
     //This class present a general info for all statics, you can extended new field from this class
     [Obsolete("仅Unlimited使用")]
     public class CommInfo

@@ -517,7 +517,7 @@ namespace Zenvitor.CommUtilities
                             {
                                 object langCodes = Utils.GetJsonValueFromKey((JObject)item, "lang", "");
                                 CommProductInfo info = new CommProductInfo();
-                                info.CopyRight = Utils.GetJsonValueFromKey((JObject)item, "copyright", "").ToString().Replace("2016", DateAndTime.Now.Year.ToString());
+                                info.CopyRight = Utils.GetJsonValueFromKey((JObject)item, "copyright", "").ToString().Replace("2016", DateTime.Now.Year.ToString());
                                 info.HomeUrl = Conversions.ToString(Utils.GetJsonValueFromKey((JObject)item, "homepage", ""));
                                 info.SupportUrl = string.Format("{0}/{1}", info.HomeUrl, "support");
 
@@ -636,8 +636,8 @@ namespace Zenvitor.CommUtilities
                         m_product_detail_info = new Dictionary<string, Dictionary<string, CommProductInfo>>();
                         m_product_id_identify_map = new Dictionary<int, string>();
                         m_product_id_items_map = new Dictionary<int, object>();
-                        string reScr = Utils.GetStringFromStream(Utils.GetResource("CommProducts.json"));
-                        JObject o = JObject.Parse(reScr);
+                        string productsJson = Utils.GetStringFromStream(Utils.GetResource("CommProducts.json"));
+                        JObject o = JObject.Parse(productsJson);
                         var productsObj = (JArray)o["products"];
                         foreach (JToken item in productsObj)
                         {
@@ -708,8 +708,8 @@ namespace Zenvitor.CommUtilities
                     if (m_special_product_detail_info == null)
                     {
                         m_special_product_detail_info = new Dictionary<string, Dictionary<string, CommProductInfo>>();
-                        string reScr = Utils.GetStringFromStream(Utils.GetResource("CommSpecialProductInfo.json"));
-                        JObject o = JObject.Parse(reScr);
+                        string productsJson = Utils.GetStringFromStream(Utils.GetResource("CommSpecialProductInfo.json"));
+                        JObject o = JObject.Parse(productsJson);
                         JArray productsObj = (JArray)o["products"];
 
                         foreach (JToken item in productsObj)
