@@ -4,8 +4,6 @@ using System.Reflection;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Runtime;
-using Microsoft.VisualBasic.CompilerServices;
-using Microsoft.VisualBasic;
 
 namespace Zenvitor.CommUtilities
 {
@@ -25,9 +23,9 @@ namespace Zenvitor.CommUtilities
             {
                 if (s is null)
                 {
-                    throw new Exception(embeddedResource + Convert.ToString(" is not found in Embedded Resources."));
+                    throw new Exception(embeddedResource + " is not found in Embedded Resources.");
                 }
-                ba = new byte[Convert.ToInt32(s.Length - 1) + 1];
+                ba = new byte[Convert.ToInt32(s.Length)];
                 s.Read(ba, 0, Convert.ToInt32(s.Length));
                 try
                 {
@@ -52,7 +50,7 @@ namespace Zenvitor.CommUtilities
                 {
                     var newBytes = System.IO.File.ReadAllBytes(fullName);
                     string oldFileHash = BitConverter.ToString(sha1.ComputeHash(newBytes)).Replace("-", string.Empty);
-                    if (Operators.CompareString(fileHash, oldFileHash, false) == 0)
+                    if (fileHash == oldFileHash)
                     {
                         alreadyExists = true;
                     }

@@ -48,8 +48,8 @@ namespace Zenvitor.CommUtilities
             {
                 return;
             }
-            IntPtr[] Hicons = new IntPtr[iconCount - 1 + 1];
-            int[] iconIds = new int[iconCount - 1 + 1];
+            IntPtr[] Hicons = new IntPtr[iconCount];
+            int[] iconIds = new int[iconCount];
             // 获取所有的图标句柄
             PrivateExtractIcons(exePath, 0, 256, 256, Hicons, iconIds, iconCount, 0);
             

@@ -15,7 +15,6 @@ namespace Zenvitor.CommUtilities
 		}
 
 		public Log(string logfile, string version) {
-			this.LogFile = string.Empty;
 			this.LogFile = logfile;
 			this.Check();
 			this.newLine();

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows.Forms;
-using Microsoft.VisualBasic;
 
 namespace Zenvitor.CommUtilities
 {
@@ -44,7 +43,7 @@ namespace Zenvitor.CommUtilities
 			if (hWnd > 0) {
 				int len = Encoding.Default.GetBytes(msg).Length;
 				COPYDATASTRUCT cds = new COPYDATASTRUCT();
-				cds.dwData = (IntPtr)(0x64);
+				cds.dwData = (IntPtr)100;
 				cds.lpData = Marshal.StringToHGlobalAnsi(msg);
 				cds.cbData = len + 1;
 

@@ -42,7 +42,7 @@ namespace Zenvitor.CommUtilities
         {
             try
             {
-                int SRCCOPY = 13369376;
+                int SRCCOPY = 0x00CC0020;
 
                 // get the hDC of the target window
                 IntPtr hdcSrc = ScreenCapture.User32.GetWindowDC(handle);
@@ -91,7 +91,7 @@ namespace Zenvitor.CommUtilities
         #region Inner Class - GDI32
         private class GDI32
         {
-            public int SRCCOPY = 13369376;
+            public int SRCCOPY = 0x00CC0020;
 
             [System.Runtime.InteropServices.DllImport("gdi32.dll", ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Ansi, SetLastError = true)]
             public static extern int BitBlt(IntPtr hdcDest, int xDest,
