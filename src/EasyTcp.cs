@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using Microsoft.Win32;
 namespace Zenvitor.CommUtilities
@@ -102,7 +101,7 @@ namespace Zenvitor.CommUtilities
         {
             if (obj != null)
             {
-                SendData(JsonConvert.SerializeObject(RuntimeHelpers.GetObjectValue(obj)), IPAddress.Loopback.ToString(), remotePort);
+                SendData(JsonConvert.SerializeObject(obj), IPAddress.Loopback.ToString(), remotePort);
             }
         }
 
@@ -144,7 +143,7 @@ namespace Zenvitor.CommUtilities
         {
             try
             {
-                StringBuilder _res_builder = new StringBuilder();
+                StringBuilder builder = new StringBuilder();
                 TcpClient remote = null;
                 EndPoint rem_end = null;
                 EndPoint local_end = null;
@@ -167,7 +166,7 @@ namespace Zenvitor.CommUtilities
                 {
                     System.IO.MemoryStream buffer = new System.IO.MemoryStream();
                     remote.GetStream().CopyTo(buffer);
-                    _res_builder.Append(Encoding.UTF8.GetString(buffer.ToArray()));
+                    builder.Append(Encoding.UTF8.GetString(buffer.ToArray()));
                     remote.Close();
                 }
                 catch (TimeoutException ex)
@@ -187,7 +186,7 @@ namespace Zenvitor.CommUtilities
                 m_synchronization_context.Post(delegate(object state)
                 {
                     if (OnDataReceived != null ) OnDataReceived((EndPoint)NewLateBinding.LateGet(state, null, "Remote", new object[0], null, null, null), Conversions.ToString(NewLateBinding.LateGet(state, null, "Data", new object[0], null, null, null)));
-                }, new { Remote = rem_end, Data = _res_builder.ToString() });
+                }, new { Remote = rem_end, Data = builder.ToString() });
             }
             catch (Exception ex)
             {

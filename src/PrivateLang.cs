@@ -140,10 +140,10 @@ namespace Zenvitor.CommUtilities
 
 					XmlNode rootNode = xmlDoc.SelectSingleNode("/");
 					if (rootNode.HasChildNodes) {
-						foreach (XmlNode node_loopVariable in rootNode.ChildNodes) {
-							if (node_loopVariable.NodeType == XmlNodeType.Element) {
-								if (node_loopVariable.Attributes["LangName"] != null) {
-									node = node_loopVariable;
+						foreach (XmlNode childNode in rootNode.ChildNodes) {
+							if (childNode.NodeType == XmlNodeType.Element) {
+								if (childNode.Attributes["LangName"] != null) {
+									node = childNode;
 									break;
 								}
 							}
@@ -165,10 +165,8 @@ namespace Zenvitor.CommUtilities
 							langInfo.DisplayName = node.Attributes["LangName"].Value;
 							langInfo.ResourceXMLDocument = xmlDoc;
 							if (ReadImage) {
-								if (ReadImage) {
-									langInfo.Image = this.GetCountryImage(appResourceLanguageName);
-									langInfo.Image2x = this.GetCountryImage(appResourceLanguageName, true);
-								}
+								langInfo.Image = this.GetCountryImage(appResourceLanguageName);
+								langInfo.Image2x = this.GetCountryImage(appResourceLanguageName, true);
 							}
 							langInfo.Attributes = this.GetAttributesDict(node);
 							this.m_langInfos.Add(langInfo);

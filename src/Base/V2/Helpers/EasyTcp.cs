@@ -114,32 +114,32 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
         /// <param name="remotePort">对方监听的端口</param>
         public void SendData(string txt, string remoteAddress, int remotePort)
         {
-            var m_client = new TcpClient();
-            var m_send_ip = IPAddress.Loopback;
+            var client = new TcpClient();
+            var sendIp = IPAddress.Loopback;
             try
             {
-                if (IPAddress.TryParse(remoteAddress, out m_send_ip))
+                if (IPAddress.TryParse(remoteAddress, out sendIp))
                 {
-                    m_client.Connect(m_send_ip, remotePort);
+                    client.Connect(sendIp, remotePort);
                 }
                 else
                 {
-                    m_client.Connect(remoteAddress, remotePort);
+                    client.Connect(remoteAddress, remotePort);
                 }
 
-                var m_endPoint = m_client.Client.RemoteEndPoint;
-                byte[] m_buff = Encoding.UTF8.GetBytes(txt);
-                m_client.NoDelay = true;
-                m_client.GetStream().Write(m_buff, 0, m_buff.Length);
-                m_client.GetStream().Close();
-                m_client.Close();
+                var endPoint = client.Client.RemoteEndPoint;
+                byte[] buffer = Encoding.UTF8.GetBytes(txt);
+                client.NoDelay = true;
+                client.GetStream().Write(buffer, 0, buffer.Length);
+                client.GetStream().Close();
+                client.Close();
                 if (OnDataSent != null)
-                { OnDataSent(m_endPoint, txt); }
+                { OnDataSent(endPoint, txt); }
             }
             catch (Exception ep)
             {
                 LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
-                m_client.Close();
+                client.Close();
             }
         }
 
@@ -151,16 +151,16 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
         {
             try
             {
-                var m_buff = new StringBuilder();
-                TcpClient m_tcpclient = null;
-                EndPoint m_remote_addr = null, m_local_addr = null;
+                var builder = new StringBuilder();
+                TcpClient tcpClient = null;
+                EndPoint remoteAddr = null, localAddr = null;
                 try
                 {
-                    m_tcpclient = ((TcpListener)ar.AsyncState).EndAcceptTcpClient(ar);
+                    tcpClient = ((TcpListener)ar.AsyncState).EndAcceptTcpClient(ar);
                     m_listener.BeginAcceptTcpClient(new AsyncCallback(DoAccept), m_listener);
-                    m_tcpclient.ReceiveTimeout = 5000;
-                    m_remote_addr = m_tcpclient.Client.RemoteEndPoint;
-                    m_local_addr = m_tcpclient.Client.LocalEndPoint;
+                    tcpClient.ReceiveTimeout = 5000;
+                    remoteAddr = tcpClient.Client.RemoteEndPoint;
+                    localAddr = tcpClient.Client.LocalEndPoint;
                 }
                 catch (ObjectDisposedException ep)
                 {
@@ -170,33 +170,33 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
 
                 try
                 {
-                    var m_bytes = new System.IO.MemoryStream();
-                    m_tcpclient.GetStream().CopyTo(m_bytes);
-                    m_buff.Append(Encoding.UTF8.GetString(m_bytes.ToArray()));
-                    m_tcpclient.Close();
+                    var bytes = new System.IO.MemoryStream();
+                    tcpClient.GetStream().CopyTo(bytes);
+                    builder.Append(Encoding.UTF8.GetString(bytes.ToArray()));
+                    tcpClient.Close();
                 }
                 catch (TimeoutException ep)
                 {
                     LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
-                    m_tcpclient.Close();
+                    tcpClient.Close();
                     return;
                 }
                 catch (Exception ep)
                 {
                     LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
-                    m_tcpclient.Close();
+                    tcpClient.Close();
                     return;
                 }
 
 
                 m_synchronization_context.Post(state =>
                 {
-                    var m_model = JsonConvert.DeserializeObject<EasyTcpModel>(JsonConvert.SerializeObject(state));
+                    var model = JsonConvert.DeserializeObject<EasyTcpModel>(JsonConvert.SerializeObject(state));
                     if (OnDataReceived != null)
                     {
-                        OnDataReceived(((EasyTcpModel)state).Remote, m_model.Data);
+                        OnDataReceived(((EasyTcpModel)state).Remote, model.Data);
                     }
-                }, new EasyTcpModel { Remote = m_remote_addr, Data = m_buff.ToString() });
+                }, new EasyTcpModel { Remote = remoteAddr, Data = builder.ToString() });
             }
             catch (Exception ep)
             {
