@@ -157,139 +157,111 @@ namespace Zenvitor.CommUtilities
         /// </summary>
         public static string GetLangCode(string LangName)
         {
-            string result;
             // Any two-character input counts as a code and is lowercased without checking it, so
             // "XY" returns "xy". A null LangName throws here before any fallback.
             if (LangName.Length == 2)
-                result = LangName.ToLower();
+                return LangName.ToLower();
             else
                 switch (LangName)
                 {
                     case "French":
                         {
-                            result = "fr";
-                            return result;
+                            return "fr";
                         }
                     case "German":
                     case "Deutsch":
                         {
-                            result = "de";
-                            return result;
+                            return "de";
                         }
                     case "Italian":
                         {
-                            result = "it";
-                            return result;
+                            return "it";
                         }
                     case "Spanish":
                         {
-                            result = "es";
-                            return result;
+                            return "es";
                         }
                     case "Portuguese":
                     case "PortugueseBrazil":
                         {
-                            result = "pt";
-                            return result;
+                            return "pt";
                         }
                     case "Dutch":
                     case "Nederlands":
                         {
-                            result = "nl";
-                            return result;
+                            return "nl";
                         }
                     // Both spellings map to "jp", the code the display table uses.
                     case "Janpanese":
                     case "Japanese":
                         {
-                            result = "jp";
-                            return result;
+                            return "jp";
                         }
                     case "Chinese":
                     case "ChineseSimplified":
                         {
-                            result = "zh";
-                            return result;
+                            return "zh";
                         }
                     case "ChineseTraditional":
                         {
-                            result = "tw";
-                            return result;
+                            return "tw";
                         }
                     case "Czech":
                         {
-                            result = "cz";
-                            return result;
+                            return "cz";
                         }
                     case "Danish":
                         {
-                            result = "da";
-                            return result;
+                            return "da";
                         }
                     case "Finnish":
                         {
-                            result = "fi";
-                            return result;
+                            return "fi";
                         }
                     case "Greek":
                         {
-                            result = "gr";
-                            return result;
+                            return "gr";
                         }
                     case "Hungarian":
                         {
-                            result = "hu";
-                            return result;
+                            return "hu";
                         }
                     case "Norwegian":
                         {
-                            result = "no";
-                            return result;
+                            return "no";
                         }
                     case "Polish":
                         {
-                            result = "pl";
-                            return result;
+                            return "pl";
                         }
                     case "Swedish":
                         {
-                            result = "se";
-                            return result;
+                            return "se";
                         }
                     case "Turkish":
                         {
-                            result = "tr";
-                            return result;
+                            return "tr";
                         }
                     case "Slovenian":
                         {
-                            result = "sl";
-                            return result;
+                            return "sl";
                         }
                     case "Russian":
                         {
-                            result = "ru";
-                            return result;
+                            return "ru";
                         }
                     case "Korean":
                     case "Korea":
                         {
-                            result = "ko";
-                            return result;
+                            return "ko";
                         }
                     // Name matching is case-sensitive, so "french" or an unknown name falls
                     // through to "en".
                     default:
                         {
-                            result = "en";
-                            return result;
+                            return "en";
                         }
                 }
-
-
-
-            // Reached only for two-character input, because every switch branch returns directly.
-            return result;
         }
 
         internal static string GetCorrectLangName(string langName)
@@ -355,129 +327,106 @@ namespace Zenvitor.CommUtilities
             {
                 return GetCorrectLangName(langCode);
             }
-            string result;
             // Several aliases share one name, e.g. "cn" and "hk" both give "ChineseSimplified",
             // while only "tw" gives "ChineseTraditional".
             switch (langCode.ToLower().Trim())
             {
                 case "fr":
                     {
-                        result = "French";
-                        return result;
+                        return "French";
                     }
                 case "de":
                     {
-                        result = "German";
-                        return result;
+                        return "German";
                     }
                 case "it":
                     {
-                        result = "Italian";
-                        return result;
+                        return "Italian";
                     }
                 case "es":
                     {
-                        result = "Spanish";
-                        return result;
+                        return "Spanish";
                     }
                 case "pt":
                 case "br":
                     {
-                        result = "PortugueseBrazil";
-                        return result;
+                        return "PortugueseBrazil";
                     }
                 case "nl":
                     {
-                        result = "Dutch";
-                        return result;
+                        return "Dutch";
                     }
                 case "ja":
                 case "jp":
                     {
-                        result = "Japanese";
-                        return result;
+                        return "Japanese";
                     }
                 case "zh":
                 case "cn":
                 case "hk":
                     {
-                        result = "ChineseSimplified";
-                        return result;
+                        return "ChineseSimplified";
                     }
                 case "tw":
                     {
-                        result = "ChineseTraditional";
-                        return result;
+                        return "ChineseTraditional";
                     }
                 case "cs":
                 case "cz":
                     {
-                        result = "Czech";
-                        return result;
+                        return "Czech";
                     }
                 case "da":
                 case "dk":
                     {
-                        result = "Danish";
-                        return result;
+                        return "Danish";
                     }
                 case "fi":
                     {
-                        result = "Finnish";
-                        return result;
+                        return "Finnish";
                     }
                 case "el":
                 case "gr":
                     {
-                        result = "Greek";
-                        return result;
+                        return "Greek";
                     }
                 case "hu":
                     {
-                        result = "Hungarian";
-                        return result;
+                        return "Hungarian";
                     }
                 case "no":
                     {
-                        result = "Norwegian";
-                        return result;
+                        return "Norwegian";
                     }
                 case "pl":
                     {
-                        result = "Polish";
-                        return result;
+                        return "Polish";
                     }
                 case "se":
                 case "sv":
                     {
-                        result = "Swedish";
-                        return result;
+                        return "Swedish";
                     }
                 case "tr":
                     {
-                        result = "Turkish";
-                        return result;
+                        return "Turkish";
                     }
                 case "sl":
                     {
-                        result = "Slovenian";
-                        return result;
+                        return "Slovenian";
                     }
                 case "ru":
                     {
-                        result = "Russian";
-                        return result;
+                        return "Russian";
                     }
                 case "ko":
                     {
-                        result = "Korean";
-                        return result;
+                        return "Korean";
                     }
                 // Unknown codes, including "en", resolve to "English".
                 default:
                     {
-                        result = "English";
-                        return result;
+                        return "English";
                     }
             }
         }
