@@ -394,7 +394,7 @@ namespace Zenvitor.CommUtilities
             // subscribers see left presses only.
             if ((e.Button == MouseButtons.Left))
             {
-                bool flag = false;
+                bool buttonPressed = false;
                 foreach (KeyValuePair<ButtonType, ButtonInfo> item in m_buttons)
                 {
                     if (item.Value.Rect.Contains(e.Location))
@@ -403,7 +403,7 @@ namespace Zenvitor.CommUtilities
                         // DrawControlbox tests hover first.
                         item.Value.IsHover = false;
                         item.Value.IsDown = true;
-                        flag = true;
+                        buttonPressed = true;
                     }
                     else
                     {
@@ -415,7 +415,7 @@ namespace Zenvitor.CommUtilities
                 // Dragging starts only from the title bar and never from a press on a button.
                 // Example: a press at (120, 20) under a 52-high bar starts a drag and records
                 // (120, 20).
-                if (!flag && this.m_title_bar_rect.Contains(e.Location))
+                if (!buttonPressed && this.m_title_bar_rect.Contains(e.Location))
                 {
                     this.m_is_being_dragged = true;
                     this.m_current_mouse_location = e.Location;
@@ -582,9 +582,9 @@ namespace Zenvitor.CommUtilities
 
         private void DrawTitleBar(Graphics g)
         {
-            using (SolidBrush m_brush_title = new SolidBrush(this.m_back_color))
+            using (SolidBrush brush = new SolidBrush(this.m_back_color))
             {
-                g.FillRectangle(m_brush_title, new Rectangle(0, 0, this.Width - 1, this.m_titlebar_height));
+                g.FillRectangle(brush, new Rectangle(0, 0, this.Width - 1, this.m_titlebar_height));
             }
         }
         /// <summary>
@@ -593,9 +593,9 @@ namespace Zenvitor.CommUtilities
         /// </summary>
         private void DrawWindowBorder(Graphics g)
         {
-            using (SolidBrush m_brush_border = new SolidBrush(this.m_back_color))
+            using (SolidBrush brush = new SolidBrush(this.m_back_color))
             {
-                g.FillRectangle(m_brush_border, new Rectangle(0, 0, this.Width - 1, this.Height - 1));
+                g.FillRectangle(brush, new Rectangle(0, 0, this.Width - 1, this.Height - 1));
             }
         }
         private void DrawTitleBarIcon(Graphics g)
@@ -704,18 +704,18 @@ namespace Zenvitor.CommUtilities
                     // no background.
                     if (item.Value.IsHover)
                     {
-                        using (SolidBrush m_brush_back = new SolidBrush(item.Value.BackColorHover))
+                        using (SolidBrush brush = new SolidBrush(item.Value.BackColorHover))
                         {
-                            g.FillRectangle(m_brush_back, item.Value.Rect);
+                            g.FillRectangle(brush, item.Value.Rect);
                         }
                     }
                     else
                     {
                         if (item.Value.IsDown)
                         {
-                            using (SolidBrush m_brush_back = new SolidBrush(item.Value.BackColorDown))
+                            using (SolidBrush brush = new SolidBrush(item.Value.BackColorDown))
                             {
-                                g.FillRectangle(m_brush_back, item.Value.Rect);
+                                g.FillRectangle(brush, item.Value.Rect);
                             }
                         }
                     }
