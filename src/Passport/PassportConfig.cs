@@ -6,7 +6,6 @@
  * language first, so a null language throws NullReferenceException.
  */
 using System;
-using Microsoft.VisualBasic.CompilerServices;
 
 namespace Zenvitor.CommUtilities.Passport
 {
@@ -47,11 +46,9 @@ namespace Zenvitor.CommUtilities.Passport
         public static String GetMessageIndexUrl(String appLang, enumPassportMessageTemplate template)
         {
             appLang = appLang.ToLower().Trim();
-            // The enum becomes its number as text and is parsed back, so the template parameter is
-            // the member's integer value; e.g. a member equal to 3 gives template=3.
-            String message_template_value = Conversions.ToString((int)template);
-
-            return $"{ Config.SERVER_API_URL }?type=17&action=push-message&platform=win&lang={ appLang }&template={ int.Parse(message_template_value) }";
+            // The template parameter is the member's integer value; e.g. a member equal to 3 gives
+            // template=3.
+            return $"{ Config.SERVER_API_URL }?type=17&action=push-message&platform=win&lang={ appLang }&template={ (int)template }";
         }
 
         public static String GetPurchaseIndexUrl(String appLang, String appType)
