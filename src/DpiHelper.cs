@@ -89,9 +89,9 @@ namespace Zenvitor.CommUtilities
             else
             {
                 if (scaleXY == ScaleXY.X)
-                    retVal = checked((int)Math.Round((double)(val * m_dpiScaleFactorX)));
+                    retVal = checked((int)Math.Round(val * m_dpiScaleFactorX));
                 else
-                    retVal = checked((int)Math.Round((double)(val * m_dpiScaleFactorY)));
+                    retVal = checked((int)Math.Round(val * m_dpiScaleFactorY));
             }
 
             return retVal;
@@ -121,7 +121,7 @@ namespace Zenvitor.CommUtilities
                 retVal = pt;
             else
             {
-                retVal = checked(new Point((int)Math.Round((double)(pt.X * m_dpiScaleFactorX)), (int)Math.Round((double)(pt.Y * m_dpiScaleFactorY))));
+                retVal = checked(new Point((int)Math.Round(pt.X * m_dpiScaleFactorX), (int)Math.Round(pt.Y * m_dpiScaleFactorY)));
             }
 
             return retVal;
@@ -135,7 +135,7 @@ namespace Zenvitor.CommUtilities
                 retVal = new Point(x, y);
             else
             {
-                retVal = checked(new Point((int)Math.Round((double)(x * m_dpiScaleFactorX)), (int)Math.Round((double)(y * m_dpiScaleFactorY))));
+                retVal = checked(new Point((int)Math.Round(x * m_dpiScaleFactorX), (int)Math.Round(y * m_dpiScaleFactorY)));
             }
 
             return retVal;
@@ -149,7 +149,7 @@ namespace Zenvitor.CommUtilities
                 retVal = val;
             else
             {
-                retVal = checked(new Size((int)Math.Round((double)(val.Width * m_dpiScaleFactorX)), (int)Math.Round((double)(val.Height * m_dpiScaleFactorY))));
+                retVal = checked(new Size((int)Math.Round(val.Width * m_dpiScaleFactorX), (int)Math.Round(val.Height * m_dpiScaleFactorY)));
             }
 
             return retVal;
@@ -163,7 +163,7 @@ namespace Zenvitor.CommUtilities
                 retVal = new Size(width, height);
             else
             {
-                retVal = checked(new Size((int)Math.Round((double)(width * m_dpiScaleFactorX)), (int)Math.Round((double)(height * m_dpiScaleFactorY))));
+                retVal = checked(new Size((int)Math.Round(width * m_dpiScaleFactorX), (int)Math.Round(height * m_dpiScaleFactorY)));
             }
 
             return retVal;
@@ -204,7 +204,7 @@ namespace Zenvitor.CommUtilities
                 retVal = val;
             else
             {
-                retVal = checked(new Padding((int)Math.Round((double)(val.Left * m_dpiScaleFactorX)), (int)Math.Round((double)(val.Top * m_dpiScaleFactorY)), (int)Math.Round((double)(val.Right * m_dpiScaleFactorX)), (int)Math.Round((double)(val.Bottom * m_dpiScaleFactorY))));
+                retVal = checked(new Padding((int)Math.Round(val.Left * m_dpiScaleFactorX), (int)Math.Round(val.Top * m_dpiScaleFactorY), (int)Math.Round(val.Right * m_dpiScaleFactorX), (int)Math.Round(val.Bottom * m_dpiScaleFactorY)));
             }
 
             return retVal;
@@ -218,7 +218,7 @@ namespace Zenvitor.CommUtilities
                 retVal = new Padding(left, top, right, bottom);
             else
             {
-                retVal = checked(new Padding((int)Math.Round((double)(left * m_dpiScaleFactorX)), (int)Math.Round((double)(top * m_dpiScaleFactorY)), (int)Math.Round((double)(right * m_dpiScaleFactorX)), (int)Math.Round((double)(bottom * m_dpiScaleFactorY))));
+                retVal = checked(new Padding((int)Math.Round(left * m_dpiScaleFactorX), (int)Math.Round(top * m_dpiScaleFactorY), (int)Math.Round(right * m_dpiScaleFactorX), (int)Math.Round(bottom * m_dpiScaleFactorY)));
             }
 
             return retVal;
