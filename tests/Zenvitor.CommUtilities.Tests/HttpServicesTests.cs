@@ -133,12 +133,14 @@ namespace Zenvitor.CommUtilities.Tests
         [Fact]
         public async Task FrequentRequestsAreRefused()
         {
-            // The request hash counts whole seconds, rounded: stay clear of the rounding edge.
+            // The request hash counts whole seconds, rounded: warm the client up, then stay clear
+            // of the rounding edge so that both checked requests fall in the same second.
+            string url = m_server.Url + "echo?frequent";
+            Assert.Equal(200, (await HttpHelper.Get(url)).StatusCode);
             while (DateTime.Now.Millisecond < 550 || DateTime.Now.Millisecond > 700)
             {
                 Thread.Sleep(10);
             }
-            string url = m_server.Url + "echo?frequent";
             Assert.Equal(200, (await HttpHelper.Get(url, (HttpHeaders)null, true)).StatusCode);
             Exception ex = await Assert.ThrowsAsync<Exception>(() => HttpHelper.Get(url, (HttpHeaders)null, true));
             Assert.Equal(HttpHelper.FrequentRequest, ex.Message);
