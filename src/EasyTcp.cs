@@ -150,10 +150,6 @@ namespace Zenvitor.CommUtilities
                 try
                 {
                     remote = ((TcpListener)ar.AsyncState).EndAcceptTcpClient(ar);
-                    m_listener.BeginAcceptTcpClient(new AsyncCallback(this.DoAccept), m_listener);
-                    remote.ReceiveTimeout = 5000;
-                    rem_end = remote.Client.RemoteEndPoint;
-                    local_end = remote.Client.LocalEndPoint;
                 }
                 catch (ObjectDisposedException ex)
                 {
@@ -164,6 +160,9 @@ namespace Zenvitor.CommUtilities
                 //receive remote data
                 try
                 {
+                    remote.ReceiveTimeout = 5000;
+                    rem_end = remote.Client.RemoteEndPoint;
+                    local_end = remote.Client.LocalEndPoint;
                     System.IO.MemoryStream buffer = new System.IO.MemoryStream();
                     remote.GetStream().CopyTo(buffer);
                     builder.Append(Encoding.UTF8.GetString(buffer.ToArray()));
@@ -173,12 +172,14 @@ namespace Zenvitor.CommUtilities
                 {
                     Logger.Log.e(ex);
                     remote.Close();
+                    m_listener.BeginAcceptTcpClient(new AsyncCallback(this.DoAccept), m_listener);
                     return;
                 }
                 catch (Exception ex)
                 {
                     Logger.Log.e(ex);
                     remote.Close();
+                    m_listener.BeginAcceptTcpClient(new AsyncCallback(this.DoAccept), m_listener);
                     return;
                 }
 
@@ -187,6 +188,8 @@ namespace Zenvitor.CommUtilities
                 {
                     if (OnDataReceived != null ) OnDataReceived((EndPoint)NewLateBinding.LateGet(state, null, "Remote", new object[0], null, null, null), Conversions.ToString(NewLateBinding.LateGet(state, null, "Data", new object[0], null, null, null)));
                 }, new { Remote = rem_end, Data = builder.ToString() });
+
+                m_listener.BeginAcceptTcpClient(new AsyncCallback(this.DoAccept), m_listener);
             }
             catch (Exception ex)
             {

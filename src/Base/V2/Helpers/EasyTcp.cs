@@ -157,10 +157,6 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
                 try
                 {
                     tcpClient = ((TcpListener)ar.AsyncState).EndAcceptTcpClient(ar);
-                    m_listener.BeginAcceptTcpClient(new AsyncCallback(DoAccept), m_listener);
-                    tcpClient.ReceiveTimeout = 5000;
-                    remoteAddr = tcpClient.Client.RemoteEndPoint;
-                    localAddr = tcpClient.Client.LocalEndPoint;
                 }
                 catch (ObjectDisposedException ep)
                 {
@@ -170,6 +166,9 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
 
                 try
                 {
+                    tcpClient.ReceiveTimeout = 5000;
+                    remoteAddr = tcpClient.Client.RemoteEndPoint;
+                    localAddr = tcpClient.Client.LocalEndPoint;
                     var bytes = new System.IO.MemoryStream();
                     tcpClient.GetStream().CopyTo(bytes);
                     builder.Append(Encoding.UTF8.GetString(bytes.ToArray()));
@@ -179,12 +178,14 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
                 {
                     LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
                     tcpClient.Close();
+                    m_listener.BeginAcceptTcpClient(new AsyncCallback(DoAccept), m_listener);
                     return;
                 }
                 catch (Exception ep)
                 {
                     LogHelper.Error(MethodBase.GetCurrentMethod().DeclaringType.FullName, ep.ToString());
                     tcpClient.Close();
+                    m_listener.BeginAcceptTcpClient(new AsyncCallback(DoAccept), m_listener);
                     return;
                 }
 
@@ -197,6 +198,8 @@ namespace Zenvitor.CommUtilities.Base.V2.Helpers
                         OnDataReceived(((EasyTcpModel)state).Remote, model.Data);
                     }
                 }, new EasyTcpModel { Remote = remoteAddr, Data = builder.ToString() });
+
+                m_listener.BeginAcceptTcpClient(new AsyncCallback(DoAccept), m_listener);
             }
             catch (Exception ep)
             {
