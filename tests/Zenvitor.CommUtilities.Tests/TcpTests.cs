@@ -69,6 +69,23 @@ namespace Zenvitor.CommUtilities.Tests
             }
         }
 
+        // Restarts a server, then short messages sent in a row with no wait between them arrive in the order sent.
+        private static void CheckMessagesArriveInOrder(Action start, Action<string> send, List<string> received)
+        {
+            string[] steps = { "step A", "step B", "step C", "step D", "step E", "step F" };
+            lock (received) received.Clear();
+            WithContext(new CountingContext(), () => { start(); return 0; });
+            foreach (string step in steps)
+            {
+                send(step);
+            }
+            WaitFor(() => { lock (received) return received.Count == steps.Length; });
+            lock (received)
+            {
+                Assert.Equal(steps, received.ToArray());
+            }
+        }
+
         [Fact]
         public void EasyTcpDeliversMessagesThroughTheContext()
         {
@@ -95,6 +112,8 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.Equal(server.Port, ((IPEndPoint)sentTo).Port);
 
             CheckListenerOutlivesBadClients(() => server.StartListen(), () => server.Port, (text, port) => client.SendData(text, "127.0.0.1", port), received);
+            server.StopListen();
+            CheckMessagesArriveInOrder(() => server.StartListen(), text => client.SendData(text, "127.0.0.1", server.Port), received);
             server.StopListen();
         }
 
@@ -125,6 +144,8 @@ namespace Zenvitor.CommUtilities.Tests
             Assert.Equal(port, ((IPEndPoint)sentTo).Port);
 
             CheckListenerOutlivesBadClients(() => server.StartListen(), () => server.Port, (text, to) => client.SendData(text, "127.0.0.1", to), received);
+            server.StopListen();
+            CheckMessagesArriveInOrder(() => server.StartListen(), text => client.SendData(text, "127.0.0.1", server.Port), received);
             server.StopListen();
         }
 
